@@ -1,0 +1,100 @@
+namespace Evnolio.SDK.Extension
+{
+    using System.Windows;
+    using System.Windows.Controls;
+
+    /// <summary>
+    /// Attached properties for PasswordBox. Watermark holds the text, and ShowWatermark tells a
+    /// style when to display it: password empty and box not focused.
+    /// </summary>
+    public class PasswordBoxHelper
+    {
+        public static readonly DependencyProperty WatermarkProperty = DependencyProperty.RegisterAttached("Watermark", typeof(string), typeof(PasswordBoxHelper), new UIPropertyMetadata(null, WatermarkChanged));
+        public static readonly DependencyProperty ShowWatermarkProperty = DependencyProperty.RegisterAttached("ShowWatermark", typeof(bool), typeof(PasswordBoxHelper), new UIPropertyMetadata(false));
+        /// <summary>
+        /// Static, so event handlers are attached only to the first PasswordBox whose Watermark
+        /// changes. Later boxes get only the initial check.
+        /// </summary>
+        private static bool isInitialized = false;
+
+        public static string GetWatermark(DependencyObject obj)
+        {
+            return (string)obj.GetValue(WatermarkProperty);
+        }
+
+        public static void SetWatermark(DependencyObject obj, string value)
+        {
+            obj.SetValue(WatermarkProperty, value);
+        }
+
+        public static bool GetShowWatermark(DependencyObject obj)
+        {
+            return (bool)obj.GetValue(ShowWatermarkProperty);
+        }
+
+        public static void SetShowWatermark(DependencyObject obj, bool value)
+        {
+            obj.SetValue(ShowWatermarkProperty, value);
+        }
+
+        private static void WatermarkChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
+        {
+            var pwdBox = obj as System.Windows.Controls.PasswordBox;
+            if (pwdBox == null)
+                return;
+
+            // Sets ShowWatermark at once, before any password or focus event arrives.
+            CheckShowWatermark(pwdBox);
+            if (!isInitialized)
+            {
+                pwdBox.PasswordChanged += pwd_PasswordChanged;
+                pwdBox.Unloaded += pwd_Unloaded;
+                pwdBox.LostFocus += pwd_LostFocus;
+                pwdBox.GotFocus += pwd_GotFocus;
+
+                isInitialized = true;
+            }
+        }
+
+        private static void pwd_GotFocus(object sender, RoutedEventArgs e)
+        {
+            var pwdBox = (System.Windows.Controls.PasswordBox)sender;
+            // Hidden on focus even when the box is empty.
+            pwdBox.SetValue(ShowWatermarkProperty, false);
+        }
+
+        private static void pwd_LostFocus(object sender, RoutedEventArgs e)
+        {
+            var pwdBox = sender as System.Windows.Controls.PasswordBox;
+            if (pwdBox == null)
+                return;
+
+            CheckShowWatermark(pwdBox);
+        }
+
+        private static void CheckShowWatermark(System.Windows.Controls.PasswordBox pwdBox)
+        {
+            // True only for an empty password; whitespace counts as content.
+            pwdBox.SetValue(ShowWatermarkProperty, pwdBox.Password == string.Empty);
+        }
+
+        private static void pwd_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            var pwdBox = sender as System.Windows.Controls.PasswordBox;
+            if (pwdBox == null)
+                return;
+
+            CheckShowWatermark(pwdBox);
+        }
+
+        private static void pwd_Unloaded(object sender, RoutedEventArgs e)
+        {
+            var pwdBox = sender as System.Windows.Controls.PasswordBox;
+            if (pwdBox == null)
+                return;
+
+            // Only PasswordChanged is detached; the focus handlers stay attached.
+            pwdBox.PasswordChanged -= pwd_PasswordChanged;
+        }
+    }
+}

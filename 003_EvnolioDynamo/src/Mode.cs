@@ -1,0 +1,18 @@
+namespace Evnolio.Dynamo
+{
+    /// <summary>
+    /// Defines operation regimes of Evnolio Dynamo
+    /// </summary>
+    public enum Mode
+    {
+        /// <summary>
+        /// Evnolio node will put data in cloud only once.
+        /// </summary>
+        Once,
+        /// <summary>
+        /// Evnolio node will put latest date in cloud every time Dynamo evealuates graph
+        /// </summary>
+        Constantly
+        
+    }
+}

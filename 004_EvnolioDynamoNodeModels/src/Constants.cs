@@ -1,0 +1,10 @@
+/// <summary>
+/// Fixed assembly metadata shared across the plugin.
+/// </summary>
+internal static class Constants
+{
+    public const string ASSEMBLY_VERSION = "2.1.26.702";
+    public const string ASSEMBLY_NAME = "Evnolio Dynamo plugin (64-bit)";
+    public const string AUTHOR = "Evnolio Factory, Inc.";
+    public const string COPYRIGHT = "Copyright © Evnolio Factory, Inc. 2015";
+}
