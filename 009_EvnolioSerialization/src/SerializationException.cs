@@ -7,6 +7,12 @@ namespace Evnolio.Serialization
     /// </summary>
     public class SerializationException : Exception
     {
+        public SerializationException(string message)
+            : base(message)
+        {
+
+        }
+
         public SerializationException(string message, Exception e)
             : base(message, e)
         {

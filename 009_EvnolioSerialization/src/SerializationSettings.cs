@@ -134,6 +134,9 @@ namespace Evnolio.Serialization
             SerializationObject, //store all nested objects as 'Evnolio.SerializationObject'
             Dictionary, //store all nested objects as 'Dictionary<string, object>'
             DoNotStore, //do not store
+            IDictionary, //store all nested objects as 'Dictionary<string, object>', as Dictionary does
+            Always, //always keep a nested object in an 'object' member as 'Dictionary<string, object>'
+            NotStore = DoNotStore,
         };
     }
 }

@@ -132,7 +132,8 @@ namespace Evnolio.Serialization
                     return PopulateObject((value as Dictionary<string, object>), objectType, localUnits, settings, onError, context);
                 else if (settings.StoreDictionaryToObject == SerializationSettings.StoreDictionaryMode.Dictionary)
                     return value as Dictionary<string, object>;
-                else if (settings.StoreDictionaryToObject == SerializationSettings.StoreDictionaryMode.IDictionary)
+                else if (settings.StoreDictionaryToObject == SerializationSettings.StoreDictionaryMode.IDictionary
+                    || settings.StoreDictionaryToObject == SerializationSettings.StoreDictionaryMode.Always)
                 {
                     return value as Dictionary<string, object>;
                 }

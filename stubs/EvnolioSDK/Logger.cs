@@ -1,0 +1,52 @@
+// Stand-in of the Evnolio SDK's logging library (Evnolio.Logger): every message is written through System.Diagnostics.Trace.
+using System;
+using System.Diagnostics;
+using System.Globalization;
+
+namespace Evnolio.Logger
+{
+    public interface ILogger
+    {
+        void Trace(string format, params object[] args);
+        void Trace(Exception e);
+        void Debug(string format, params object[] args);
+        void Warn(string format, params object[] args);
+    }
+
+    public static class LogHelper
+    {
+        public static ILogger GetLogger(string name)
+        {
+            return new TraceLogger(name);
+        }
+
+        private class TraceLogger : ILogger
+        {
+            private readonly string name;
+
+            public TraceLogger(string name)
+            {
+                this.name = name;
+            }
+
+            public void Trace(string format, params object[] args) { Write("TRACE", format, args); }
+            public void Trace(Exception e) { Write("TRACE", "{0}", new object[] { e }); }
+            public void Debug(string format, params object[] args) { Write("DEBUG", format, args); }
+            public void Warn(string format, params object[] args) { Write("WARN", format, args); }
+
+            private void Write(string level, string format, object[] args)
+            {
+                string text;
+                try
+                {
+                    text = args == null || args.Length == 0 ? format : string.Format(CultureInfo.InvariantCulture, format, args);
+                }
+                catch (FormatException)
+                {
+                    text = format;
+                }
+                System.Diagnostics.Trace.WriteLine(string.Format("{0} [{1}] {2}", level, name, text));
+            }
+        }
+    }
+}
