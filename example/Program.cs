@@ -1,6 +1,13 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
+using Autodesk.DesignScript.Geometry;
+using Evnolio.Dynamo.Converters;
 using Evnolio.Measure;
+using Evnolio.Serialization;
+using Evnolio.Serialization.Serializers;
 
 namespace Evnolio.Example
 {
@@ -17,8 +24,10 @@ namespace Evnolio.Example
                 {
                     case "measure":
                         return Measure(args);
+                    case "geometry":
+                        return GeometryJson();
                     default:
-                        Console.Error.WriteLine("usage: Evnolio.Example measure <value> <from units> <to units>");
+                        Console.Error.WriteLine("usage: Evnolio.Example measure <value> <from units> <to units> | geometry");
                         return 2;
                 }
             }
@@ -37,6 +46,28 @@ namespace Evnolio.Example
             var value = double.Parse(args[1], CultureInfo.InvariantCulture);
             var result = new Registry().Convert(Registry.parseUnits(args[2]), Registry.parseUnits(args[3]), value);
             Console.WriteLine("{0} {1} = {2} {3}", args[1], args[2], result.ToString("R", CultureInfo.InvariantCulture), args[3]);
+            return 0;
+        }
+
+        /// <summary>
+        /// Writes a few geometries to JSON as the plug-in writes a cell value, then reads them back.
+        /// </summary>
+        private static int GeometryJson()
+        {
+            var settings = new SerializationSettings { EnableUnitsSupport = true, StoreDictionaryToObject = SerializationSettings.StoreDictionaryMode.NotStore };
+            settings.CustomSerializers.Add(new ConvertersSerializer(Utils.ConverterTypes));
+            var origin = Point.ByCoordinates(0, 0, 0);
+            var value = new List<object>
+            {
+                Line.ByStartPointEndPoint(origin, Point.ByCoordinates(3, 4, 0)),
+                Arc.ByThreePoints(Point.ByCoordinates(1, 0, 0), Point.ByCoordinates(0, 1, 0), Point.ByCoordinates(-1, 0, 0)),
+                new List<object> { origin, Circle.ByPlaneRadius(Plane.ByOriginNormal(origin, Vector.ZAxis()), 2) },
+            };
+
+            var json = DataProcessor.StoreObject(value, settings);
+            Console.WriteLine(json);
+            foreach (var item in (IList)DataProcessor.PopulateObject<DynamoDataWrapper>(DataSerializer.Deserialize<object>(json), settings).Value)
+                Console.WriteLine(item is IList ? "[" + string.Join(", ", ((IList)item).Cast<object>()) + "]" : item);
             return 0;
         }
     }

@@ -268,6 +268,12 @@ namespace Evnolio.Dynamo.Converters
             return mpPoints;
         }
 
+        internal static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
+        {
+            foreach (var item in items)
+                action(item);
+        }
+
         /// <summary>
         /// Treats the surface as trimmed when its area differs from its untrimmed NURBS area by
         /// more than the tolerance. A failure counts as trimmed.

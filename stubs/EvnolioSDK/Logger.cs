@@ -11,6 +11,9 @@ namespace Evnolio.Logger
         void Trace(Exception e);
         void Debug(string format, params object[] args);
         void Warn(string format, params object[] args);
+        void Info(string format, params object[] args);
+        void Error(string format, params object[] args);
+        void Error(Exception e);
     }
 
     public static class LogHelper
@@ -33,6 +36,9 @@ namespace Evnolio.Logger
             public void Trace(Exception e) { Write("TRACE", "{0}", new object[] { e }); }
             public void Debug(string format, params object[] args) { Write("DEBUG", format, args); }
             public void Warn(string format, params object[] args) { Write("WARN", format, args); }
+            public void Info(string format, params object[] args) { Write("INFO", format, args); }
+            public void Error(string format, params object[] args) { Write("ERROR", format, args); }
+            public void Error(Exception e) { Write("ERROR", "{0}", new object[] { e }); }
 
             private void Write(string level, string format, object[] args)
             {

@@ -76,9 +76,8 @@ namespace Evnolio.Dynamo.Converters.Primitives
             if (string.IsNullOrEmpty(targUnit))
                 return;
 
-            var fromUnit = string.Empty;
+            var fromUnit = Units["coords"];
 
-            // fromUnit is empty here, so this branch never runs and Coords are left unchanged.
             if (!string.IsNullOrEmpty(fromUnit) && fromUnit != targUnit)
             {
                 Coords = SDK.Units.Convert(fromUnit, targUnit, Coords).ToList();
