@@ -4,7 +4,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Autodesk.DesignScript.Geometry;
+using Evnolio.Dynamo;
 using Evnolio.Dynamo.Converters;
+using Evnolio.Dynamo.ZeroTouch;
 using Evnolio.Measure;
 using Evnolio.Serialization;
 using Evnolio.Serialization.Serializers;
@@ -26,8 +28,11 @@ namespace Evnolio.Example
                         return Measure(args);
                     case "geometry":
                         return GeometryJson();
+                    case "plugin":
+                        return Plugin(args);
                     default:
-                        Console.Error.WriteLine("usage: Evnolio.Example measure <value> <from units> <to units> | geometry");
+                        Console.Error.WriteLine("usage: Evnolio.Example measure <value> <from units> <to units> | geometry"
+                            + " | plugin <user> <password> <project> <key> <number>...");
                         return 2;
                 }
             }
@@ -68,6 +73,31 @@ namespace Evnolio.Example
             Console.WriteLine(json);
             foreach (var item in (IList)DataProcessor.PopulateObject<DynamoDataWrapper>(DataSerializer.Deserialize<object>(json), settings).Value)
                 Console.WriteLine(item is IList ? "[" + string.Join(", ", ((IList)item).Cast<object>()) + "]" : item);
+            return 0;
+        }
+
+        /// <summary>
+        /// The plug-in's functions as Dynamo's VM calls them, against the store that EVNOLIO_STORE names: signs in,
+        /// lists the keys of a project, pushes the numbers given and a line to a key and pulls the value back.
+        /// </summary>
+        private static int Plugin(string[] args)
+        {
+            var sdk = SDKHolder.Instance;
+            sdk.EvnolioSDK.Login(args[1], args[2], false);
+            sdk.UpdateProjects();
+            var project = sdk.Projects.First(p => p.Name == args[3]);
+            var keys = ZeroTouchCoreWrapper.GetProjectCells(string.Empty, Guid.NewGuid().ToString(), string.Empty, project.Id).ToList();
+            Console.WriteLine("keys of {0}: {1}", project.Name, string.Join(", ", keys));
+
+            var key = keys.First(k => k.ToString() == args[4]);
+            var value = args.Skip(5).Select(a => (object)double.Parse(a, CultureInfo.InvariantCulture)).ToList();
+            value.Add(Line.ByStartPointEndPoint(Point.ByCoordinates(0, 0, 0), Point.ByCoordinates(1, 1, 0)));
+            var mode = Dynamo.Mode.AlwaysUpToDate.ToString();
+            ZeroTouchCoreWrapper.ToEvnolio(keys, mode, value, string.Empty, false, key.Cell.CellId, string.Empty, Guid.NewGuid().ToString());
+            Console.WriteLine("pushed to {0}: {1}", key, string.Join(", ", value));
+
+            var back = (IList)ZeroTouchCoreWrapper.GetFromEvnolioData(keys, mode, string.Empty, Guid.NewGuid().ToString(), key.Cell.CellId, string.Empty);
+            Console.WriteLine("pulled from {0}: {1}", key, string.Join(", ", back.Cast<object>()));
             return 0;
         }
     }

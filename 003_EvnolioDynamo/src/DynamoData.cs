@@ -1,7 +1,6 @@
 using System;
 
 using Evnolio.SDK.DataTableAPI;
-using Evnolio.SDK.Serialization;
 
 namespace Evnolio.Dynamo
 {

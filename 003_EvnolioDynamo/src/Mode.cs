@@ -12,7 +12,17 @@ namespace Evnolio.Dynamo
         /// <summary>
         /// Evnolio node will put latest date in cloud every time Dynamo evealuates graph
         /// </summary>
-        Constantly
-        
+        Constantly,
+
+        // The names the nodes, their views and the evaluation functions use for the same two regimes.
+        OnlyOnceOnCreation = Once,
+        Key = Once,
+        UsingKey = Once,
+        Import = Once,
+        SelectCell = Once,
+        AlwaysUpToDate = Constantly,
+        Stream = Constantly,
+        Push = Constantly,
+        Export = Constantly
     }
 }

@@ -32,6 +32,19 @@ namespace Evnolio.Dynamo
         /// <summary>
         /// Applying this value to property tells observers that Evnolio filter has been changed.
         /// </summary>
-        Filter
+        Filter,
+
+        // The names the evaluation functions send and the nodes read for the same properties.
+        Project = CurrentProjectId,
+        CellId = CurrentProjectId,
+        HostName = CurrentProjectId,
+        Mode = CurrentMode,
+        Error = Warning,
+        FromEvnolioValueJson = ValueJson,
+        MainValue = ValueJson,
+        Mask = Filter,
+        BlockRefresh = BlockNodeRefresh,
+        CreationProcess = BlockNodeRefresh,
+        Failed = PushData
     }
 }

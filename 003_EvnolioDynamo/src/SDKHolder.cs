@@ -64,7 +64,7 @@ namespace Evnolio.Dynamo
         private Dictionary<string, IEnumerable<CellWrapper>> projectKeys = new Dictionary<string, IEnumerable<CellWrapper>>();
 
         private List<Project> projects = new List<Project>();
-        private IEnumerable<Type> converterTypes = new List<Type>();
+        private IEnumerable<Type> converterTypes = Converters.Utils.ConverterTypes;
         private IList<Type> customConverterAttributes = new List<Type>();
 
         private EvnolioSDK evnolioSDK;

@@ -14,6 +14,7 @@ namespace Evnolio.Logger
         void Info(string format, params object[] args);
         void Error(string format, params object[] args);
         void Error(Exception e);
+        void Error(string message, Exception e);
     }
 
     public static class LogHelper
@@ -39,6 +40,7 @@ namespace Evnolio.Logger
             public void Info(string format, params object[] args) { Write("INFO", format, args); }
             public void Error(string format, params object[] args) { Write("ERROR", format, args); }
             public void Error(Exception e) { Write("ERROR", "{0}", new object[] { e }); }
+            public void Error(string message, Exception e) { Write("ERROR", "{0} {1}", new object[] { message, e }); }
 
             private void Write(string level, string format, object[] args)
             {

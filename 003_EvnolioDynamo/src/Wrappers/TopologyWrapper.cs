@@ -1,8 +1,4 @@
 using Autodesk.DesignScript.Geometry;
-using Evnolio.Serialization.Json;
-using Evnolio.Serialization.Extensions;
-using Evnolio.Serialization.Json.PropertyAttributes;
-using Evnolio.Serialization.Json.PropertyAttributes.Topology;
 
 namespace Evnolio.Dynamo.Wrappers
 {
