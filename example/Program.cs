@@ -2,14 +2,20 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using Autodesk.DesignScript.Geometry;
+using Dynamo.Graph.Nodes;
+using Dynamo.Models;
+using Dynamo.ViewModels;
 using Evnolio.Dynamo;
 using Evnolio.Dynamo.Converters;
+using Evnolio.Dynamo.NodeModels;
 using Evnolio.Dynamo.ZeroTouch;
 using Evnolio.Measure;
 using Evnolio.Serialization;
 using Evnolio.Serialization.Serializers;
+using Utils = Evnolio.Dynamo.Converters.Utils;
 
 namespace Evnolio.Example
 {
@@ -30,9 +36,12 @@ namespace Evnolio.Example
                         return GeometryJson();
                     case "plugin":
                         return Plugin(args);
+                    case "graph":
+                        return Graph(args);
                     default:
                         Console.Error.WriteLine("usage: Evnolio.Example measure <value> <from units> <to units> | geometry"
-                            + " | plugin <user> <password> <project> <key> <number>...");
+                            + " | plugin <user> <password> <project> <key> <number>..."
+                            + " | graph <user> <password> <project> <key> <code block value> [<graph file>]");
                         return 2;
                 }
             }
@@ -99,6 +108,73 @@ namespace Evnolio.Example
             var back = (IList)ZeroTouchCoreWrapper.GetFromEvnolioData(keys, mode, string.Empty, Guid.NewGuid().ToString(), key.Cell.CellId, string.Empty);
             Console.WriteLine("pulled from {0}: {1}", key, string.Join(", ", back.Cast<object>()));
             return 0;
+        }
+
+        /// <summary>
+        /// The plug-in's nodes as Dynamo runs them, against the store that EVNOLIO_STORE names: a graph with Project →
+        /// Send to (fed by Flow Control's "always" mode and a code block's value) and Project → Receive from. The
+        /// project and the key are chosen on the nodes, as the user chooses them on their views; then the graph is
+        /// saved, opened again and run with the project its Project node kept.
+        /// </summary>
+        private static int Graph(string[] args)
+        {
+            SDKHolder.Instance.EvnolioSDK.Login(args[1], args[2], false);
+            var model = new DynamoModel();
+            var view = new DynamoViewModel(model);
+            ZeroTouchCoreWrapper.CurrentDynamoViewModel = view;
+            var projects = new ProjectsNodeModel();
+            var flow = new FlowControlNodeModel { CurrentMode = Dynamo.Mode.AlwaysUpToDate };
+            var value = new CodeBlockNodeModel(args[5]);
+            var to = new ToEvnolioNodeModel();
+            var from = new FromEvnolioNodeModel { DynamoView = view };
+            foreach (var node in new NodeModel[] { projects, flow, value, to, from })
+                model.ExecuteCommand(new DynamoModel.CreateNodeCommand(node, 0, 0, true, true));
+            void Wire(NodeModel start, NodeModel end, int input)
+            {
+                model.ExecuteCommand(new DynamoModel.MakeConnectionCommand(start.GUID, 0, PortType.Output, DynamoModel.MakeConnectionCommand.Mode.Begin));
+                model.ExecuteCommand(new DynamoModel.MakeConnectionCommand(end.GUID, input, PortType.Input, DynamoModel.MakeConnectionCommand.Mode.End));
+            }
+            Wire(projects, to, 0);
+            Wire(flow, to, 1);
+            Wire(value, to, 2);
+            Wire(projects, from, 0);
+
+            projects.CurrentProject = SDKHolder.Instance.Projects.First(p => p.Name == args[3]);
+            projects.OnNodeModified(true);
+            to.CurrentCellId = SDKHolder.Instance.GetProjectCells(projects.CurrentProject.Id).First(k => k.ToString() == args[4]).Cell.CellId;
+            to.OnNodeModified(true);
+            from.CurrentCellId = to.CurrentCellId;
+            SDKHolder.Instance.GuidsPullData.Add(from.GUID.ToString());
+            from.OnNodeModified(true);
+            PrintNodes("ran", model);
+
+            var path = args.Length > 6 ? args[6] : Path.Combine(Path.GetTempPath(), "evnolio-graph.dyn");
+            model.CurrentWorkspace.SaveAs(path);
+            model.OpenFileFromPath(path, true);
+            var nodes = model.CurrentWorkspace.Nodes.ToList();
+            projects = nodes.OfType<ProjectsNodeModel>().Single();
+            Console.WriteLine("opened {0}: project {1}, Send to key {2}, Receive from key {3} holding {4}, Flow Control {5}", path,
+                projects.LoadedProjectId, nodes.OfType<ToEvnolioNodeModel>().Single().LoadedKeyId,
+                nodes.OfType<FromEvnolioNodeModel>().Single().CurrentCellId, nodes.OfType<FromEvnolioNodeModel>().Single().ValueJson,
+                nodes.OfType<FlowControlNodeModel>().Single().CurrentMode);
+            projects.CurrentProject = SDKHolder.Instance.Projects.First(p => p.Id == projects.LoadedProjectId);
+            model.ForceRun();
+            PrintNodes("ran again", model);
+            return 0;
+        }
+
+        private static void PrintNodes(string title, DynamoModel model)
+        {
+            Console.WriteLine(title + ":");
+            foreach (var node in model.CurrentWorkspace.Nodes)
+                Console.WriteLine("  {0}: {1}{2}", node.Name, Show(node.CachedValue == null ? null : node.CachedValue.Data),
+                    node.State == ElementState.Active ? string.Empty : " (" + node.ToolTipText + ")");
+        }
+
+        private static string Show(object value)
+        {
+            return value is IList ? "[" + string.Join(", ", ((IList)value).Cast<object>().Select(Show)) + "]"
+                : value == null ? "null" : Convert.ToString(value, CultureInfo.InvariantCulture);
         }
     }
 }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using Dynamo.Graph.Nodes;
+using Evnolio.Dynamo.ZeroTouch;
 using ProtoCore.AST.AssociativeAST;
 using System.Xml;
 
@@ -21,6 +23,16 @@ namespace Evnolio.Dynamo.NodeModels
         {
             OutPortData.Add(new PortData(Properties.Descriptions.FlowControlOutPortName, Properties.Descriptions.FlowControlOutPortDesc));
             RegisterAllPorts();
+        }
+
+        /// <summary>
+        /// The output is the chosen mode, passed through ZeroTouchCoreWrapper.GetMode.
+        /// </summary>
+        public override IEnumerable<AssociativeNode> BuildOutputAst(List<AssociativeNode> inputAstNodes)
+        {
+            var mode = AstFactory.BuildFunctionCall(new Func<string, string>(ZeroTouchCoreWrapper.GetMode),
+                new List<AssociativeNode> { AstFactory.BuildStringNode(CurrentMode.ToString()) });
+            return new[] { AstFactory.BuildAssignment(GetAstIdentifierForOutputIndex(0), mode) };
         }
 
         /// <summary>

@@ -23,8 +23,6 @@ using CoreNodeModels.Input;
 using Function = Dynamo.Graph.Nodes.CustomNodes.Function;
 using Dynamo.Graph;
 using Dynamo.Models;
-using Evnolio.Dynamo.Serialization;
-using Evnolio.Dynamo.ZeroTouch.Types;
 using Symbol = Dynamo.Graph.Nodes.CustomNodes.Symbol;
 using ErrorEventArgs = Evnolio.SDK.DataTableAPI.ErrorEventArgs;
 
@@ -184,7 +182,7 @@ namespace Evnolio.Dynamo.NodeModels
                     ManageSubscription(newProject);
 
                     // The raw value, not a Project, is passed as sender to ProjectChanged.
-                    DispatchOnUIThread(() => ProjectChanged(value, EventArgs.Empty));
+                    DispatchOnUIThread(() => ProjectChanged?.Invoke(value, EventArgs.Empty));
                     break;
 
                 case ModelProperty.Warning:
@@ -215,6 +213,23 @@ namespace Evnolio.Dynamo.NodeModels
         {
             randomGuid = Guid.NewGuid().ToString();
             base.OnNodeModified(forceExecute);
+        }
+
+        /// <summary>
+        /// Invalid input ports or unconnected Keys give a null output, as for a partially applied
+        /// node; otherwise the value of CurrentCellId. An unconnected Filter passes an empty string.
+        /// </summary>
+        public override IEnumerable<AssociativeNode> BuildOutputAst(List<AssociativeNode> inputAstNodes)
+        {
+            var value = !IsInputPortsValid() || inputAstNodes[indexCellsPort] == null ? AstFactory.BuildNullNode() : AstFactory.BuildFunctionCall(
+                new Func<IEnumerable<CellWrapper>, string, string, string, string, string, object>(ZeroTouchCoreWrapper.GetFromEvnolioData),
+                new List<AssociativeNode>
+                {
+                    inputAstNodes[indexCellsPort], inputAstNodes[indexModePort],
+                    inputAstNodes[indexFilterPort] ?? AstFactory.BuildStringNode(string.Empty), AstFactory.BuildStringNode(randomGuid),
+                    AstFactory.BuildStringNode(CurrentCellId), AstFactory.BuildStringNode(GUID.ToString())
+                });
+            return new[] { AstFactory.BuildAssignment(GetAstIdentifierForOutputIndex(0), value) };
         }
 
 
@@ -375,11 +390,10 @@ namespace Evnolio.Dynamo.NodeModels
         /// <param name="e">Notification object</param>
         private void OnNotification(object sender, NotificationEventArgs e)
         {
-            // On UpdateIds, CellChanged is invoked directly with no null check, so a handler must
-            // be set before notifications arrive.
+            // On UpdateIds, CellChanged is invoked when a handler is set.
             if (e.Notification.CellEvent.Type == NotificationType.UpdateIds)
             {
-                CellChanged();
+                CellChanged?.Invoke();
             }
             if (e.Notification.CellEvent.Type != NotificationType.CellUpdate) return;
             if (string.IsNullOrEmpty(CurrentCellId) || CurrentCellId != e.Notification.CellInfo.CellId) return;

@@ -14,7 +14,9 @@ using Evnolio.SDK.Exceptions;
 using Evnolio.Logger;
 using Evnolio.Dynamo.ZeroTouch;
 using Evnolio.Dynamo.NodeModels.Properties;
+using Dynamo.Graph;
 using Dynamo.Graph.Nodes;
+using ProtoCore.AST.AssociativeAST;
 
 namespace Evnolio.Dynamo.NodeModels
 {
@@ -164,6 +166,23 @@ namespace Evnolio.Dynamo.NodeModels
         {
             randomGuid = Guid.NewGuid().ToString();
             base.OnNodeModified(forceExecute);
+        }
+
+        /// <summary>
+        /// Invalid input ports give a null output; otherwise the keys of CurrentProject. An
+        /// unconnected Filter passes an empty string.
+        /// </summary>
+        public override IEnumerable<AssociativeNode> BuildOutputAst(List<AssociativeNode> inputAstNodes)
+        {
+            var keys = !InputPortsValid() ? AstFactory.BuildNullNode() : AstFactory.BuildFunctionCall(
+                new Func<string, string, string, string, IEnumerable<CellWrapper>>(ZeroTouchCoreWrapper.GetProjectCells),
+                new List<AssociativeNode>
+                {
+                    inputAstNodes[indexFilterPort] ?? AstFactory.BuildStringNode(string.Empty),
+                    AstFactory.BuildStringNode(randomGuid), AstFactory.BuildStringNode(GUID.ToString()),
+                    AstFactory.BuildStringNode(CurrentProject?.Id)
+                });
+            return new[] { AstFactory.BuildAssignment(GetAstIdentifierForOutputIndex(0), keys) };
         }
 
         /// <summary>

@@ -5,7 +5,6 @@ using System.Linq;
 using Dynamo.Graph.Nodes;
 using Evnolio.Dynamo.NodeModels.Properties;
 using Evnolio.Dynamo.ZeroTouch;
-using Evnolio.Interfaces;
 using Evnolio.Logger;
 using Evnolio.SDK;
 using Evnolio.SDK.DataTableAPI;
@@ -210,6 +209,26 @@ namespace Evnolio.Dynamo.NodeModels {
             return null;
         }
 
+        /// <summary>
+        /// Invalid input ports or unconnected Keys or Value emit nothing, as for a partially applied
+        /// node; otherwise the push of the value to CurrentCellId, which ToEvnolio makes on request
+        /// (PushData) or in the mode that pushes on every run. An unconnected Filter passes an empty
+        /// string.
+        /// </summary>
+        public override IEnumerable<AssociativeNode> BuildOutputAst(List<AssociativeNode> inputAstNodes) {
+            if (!IsInputPortsValid() || inputAstNodes[indexCellsPort] == null || inputAstNodes[indexValuePort] == null) {
+                return new AssociativeNode[0];
+            }
+            var push = AstFactory.BuildFunctionCall(
+                new Func<IEnumerable<CellWrapper>, string, object, string, bool, string, string, string, object>(ZeroTouchCoreWrapper.ToEvnolio),
+                new List<AssociativeNode> {
+                    inputAstNodes[indexCellsPort], inputAstNodes[indexModePort], inputAstNodes[indexValuePort],
+                    inputAstNodes[indexFilterPort] ?? AstFactory.BuildStringNode(string.Empty), AstFactory.BuildBooleanNode(PushData),
+                    AstFactory.BuildStringNode(CurrentCellId), AstFactory.BuildStringNode(GUID.ToString()), AstFactory.BuildStringNode(randomGuid)
+                });
+            return new[] { AstFactory.BuildAssignment(AstIdentifierForPreview, push) };
+        }
+
         #endregion
 
         public void UnitsChaged() {
@@ -254,7 +273,7 @@ namespace Evnolio.Dynamo.NodeModels {
         private void OnNotification(object sender, NotificationEventArgs e) {
             // Only data notifications refresh the cell. Every other notification type is ignored.
             if (e.Notification.CellEvent.Type == NotificationType.Data) {
-                CellChanged();
+                CellChanged?.Invoke();
             }
         }
 

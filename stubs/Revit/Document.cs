@@ -1,4 +1,6 @@
 // Stand-in of the Revit API's document and its length display units (Autodesk.Revit.DB).
+using Dynamo.Applications;
+
 namespace Autodesk.Revit.DB
 {
     public enum UnitType
@@ -24,7 +26,7 @@ namespace Autodesk.Revit.DB
     /// </summary>
     public class Document
     {
-        private readonly Units units;
+        private Units units;
 
         public Document(DisplayUnitType lengthUnits)
         {
@@ -35,11 +37,21 @@ namespace Autodesk.Revit.DB
         {
             return units;
         }
+
+        /// <summary>
+        /// Takes the units on; the change is committed at once, so the Revit application Dynamo
+        /// runs in raises DocumentChanged.
+        /// </summary>
+        public void SetUnits(Units units)
+        {
+            this.units = units;
+            DynamoRevitApp.ControlledApplication?.OnDocumentChanged(this);
+        }
     }
 
     public class Units
     {
-        private readonly FormatOptions lengthOptions;
+        private FormatOptions lengthOptions;
 
         internal Units(FormatOptions lengthOptions)
         {
@@ -52,6 +64,11 @@ namespace Autodesk.Revit.DB
         public FormatOptions GetFormatOptions(UnitType unitType)
         {
             return lengthOptions;
+        }
+
+        public void SetFormatOptions(UnitType unitType, FormatOptions options)
+        {
+            lengthOptions = options;
         }
     }
 

@@ -30,6 +30,11 @@ namespace Autodesk.Revit.ApplicationServices
     public class ControlledApplication
     {
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
+
+        internal void OnDocumentChanged(Document document)
+        {
+            DocumentChanged?.Invoke(this, new DocumentChangedEventArgs(document));
+        }
     }
 }
 

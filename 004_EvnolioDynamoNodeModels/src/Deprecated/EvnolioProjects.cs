@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Autodesk.DesignScript.Runtime;
 using Dynamo.Graph.Nodes;
 using ProtoCore.AST.AssociativeAST;
-using Mode = Evnolio.Dynamo.NodeModels.Mode;
+using Mode = Evnolio.Dynamo.Mode;
 
 namespace Evnolio.Dynamo.NodeModels.Deprecated
 {

@@ -54,9 +54,9 @@ namespace Dynamo.Engine
         }
 
         /// <summary>
-        /// An input is the upstream output's variable, or the port's default; a node with an input
-        /// that has neither is not executed and outputs null. An exception makes a warning and null
-        /// outputs.
+        /// An input is the upstream output's variable, or the port's default, or null for an
+        /// unconnected input without one: the node decides what a partial application builds. An
+        /// exception makes a warning and null outputs.
         /// </summary>
         private void Execute(NodeModel node)
         {
@@ -68,26 +68,17 @@ namespace Dynamo.Engine
             {
                 var connector = port.Connectors.FirstOrDefault();
                 if (connector != null) inputs.Add(connector.Start.Owner.GetAstIdentifierForOutputIndex(connector.Start.Index));
-                else if (port.UsingDefaultValue && port.DefaultValue != null) inputs.Add(port.DefaultValue);
-                else inputs = null;
-                if (inputs == null) break;
+                else inputs.Add(port.UsingDefaultValue ? port.DefaultValue : null);
             }
-            if (inputs == null)
+            try
             {
-                if (node.State == ElementState.Active) node.State = ElementState.Dead;
+                foreach (var statement in node.BuildOutputAst(inputs) ?? Enumerable.Empty<AssociativeNode>()) Evaluate(statement);
             }
-            else
+            catch (Exception e)
             {
-                try
-                {
-                    foreach (var statement in node.BuildOutputAst(inputs) ?? Enumerable.Empty<AssociativeNode>()) Evaluate(statement);
-                }
-                catch (Exception e)
-                {
-                    if (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
-                    node.Warning(e.Message);
-                    foreach (var output in outputs) values[output] = null;
-                }
+                if (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
+                node.Warning(e.Message);
+                foreach (var output in outputs) values[output] = null;
             }
             node.CachedValue = new MirrorData(node.OutPorts.Count > 1 ? outputs.Select(o => values[o]).ToList() : values[outputs[0]]);
         }

@@ -251,11 +251,13 @@ namespace Dynamo.Utilities
     {
         /// <summary>
         /// The node type of that full name, or else the one that names it in AlsoKnownAs, among the
-        /// loaded assemblies.
+        /// loaded node libraries (this assembly and those built on it).
         /// </summary>
         internal static Type Find(string name)
         {
-            var types = AppDomain.CurrentDomain.GetAssemblies().SelectMany(LoadableTypes)
+            var core = typeof(NodeModel).Assembly;
+            var types = AppDomain.CurrentDomain.GetAssemblies()
+                .Where(a => a == core || a.GetReferencedAssemblies().Any(r => r.Name == core.GetName().Name)).SelectMany(LoadableTypes)
                 .Where(t => t != null && !t.IsAbstract && typeof(NodeModel).IsAssignableFrom(t)).ToList();
             return types.FirstOrDefault(t => t.FullName == name)
                 ?? types.FirstOrDefault(t => t.GetCustomAttributes<AlsoKnownAsAttribute>(false).Any(a => a.Values.Contains(name)));
