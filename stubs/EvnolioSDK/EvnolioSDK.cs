@@ -13,11 +13,14 @@ namespace Evnolio.SDK
     {
         User CurrentUser { get; }
         User Login(string userName, string password, bool rememberMe);
+        event Action OnUserLogin;
+        event Action OnUserLogout;
     }
 
     public class EvnolioSDK : IEvnolioSDK
     {
         private readonly Dictionary<string, string> clientData;
+        private Action onLogin;
 
         /// <summary>A sign-in remembered in the store (session.json) starts this session signed in.</summary>
         public EvnolioSDK(string clientId, string pluginVersion, Dictionary<string, string> clientData)
@@ -38,7 +41,15 @@ namespace Evnolio.SDK
         public Dictionary<string, string> AdditionalClientData { get; private set; }
         public User CurrentUser { get; private set; }
 
+        /// <summary>Raised after a sign-in with the user; through IEvnolioSDK the same sign-in is raised without it.</summary>
         public event Action<User> OnUserLogin;
+        public event Action OnUserLogout;
+
+        event Action IEvnolioSDK.OnUserLogin
+        {
+            add { onLogin += value; }
+            remove { onLogin -= value; }
+        }
 
         /// <summary>Signs in a user of the store; rememberMe keeps the sign-in for the next session.</summary>
         public User Login(string userName, string password, bool rememberMe)
@@ -62,7 +73,11 @@ namespace Evnolio.SDK
         public void Logout()
         {
             Accounts.Remembered = null;
+            if (CurrentUser == null)
+                return;
             CurrentUser = null;
+            if (OnUserLogout != null)
+                OnUserLogout();
         }
 
         /// <summary>The supported plug-in versions per host, from the store's versions.json (none without it).</summary>
@@ -86,6 +101,8 @@ namespace Evnolio.SDK
             CurrentUser = new User(this, userName, account);
             if (OnUserLogin != null)
                 OnUserLogin(CurrentUser);
+            if (onLogin != null)
+                onLogin();
             return CurrentUser;
         }
     }

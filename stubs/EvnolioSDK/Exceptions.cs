@@ -21,8 +21,18 @@ namespace Evnolio.SDK.Exceptions
         public ForbiddenException(string message) : base(message) { }
     }
 
+    public class FatalException : EvnolioException
+    {
+        public FatalException(string message) : base(message) { }
+    }
+
+    public class ConnectionFailureException : EvnolioException
+    {
+        public ConnectionFailureException(string message) : base(message) { }
+    }
+
     /// <summary>The service cannot be reached: the store folder does not exist.</summary>
-    public class NetworkException : EvnolioException
+    public class NetworkException : ConnectionFailureException
     {
         public NetworkException(string message) : base(message) { }
     }

@@ -20,6 +20,15 @@ namespace Evnolio.SDK.DataTableAPI
     /// <summary>What the client says about a cell.</summary>
     public class ClientMetadata
     {
+        public ClientMetadata()
+        {
+        }
+
+        public ClientMetadata(string label)
+        {
+            Label = label;
+        }
+
         public string Label { get; set; }
         public string Description { get; set; }
         public bool Locked { get; set; }

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Evnolio.SDK.Assets.Management;
 using Evnolio.SDK.DataTableAPI.Cells;
 using Evnolio.SDK.DataTableAPI.DatatableTypes;
@@ -11,6 +12,13 @@ using Evnolio.SDK.Types;
 
 namespace Evnolio.SDK.DataTableAPI
 {
+    [Flags]
+    public enum Capability
+    {
+        None = 0,
+        WsPush = 1
+    }
+
     public class DataTable
     {
         /// <summary>The subscribed tables per project id: each change to a project's cells is raised on all of them.</summary>
@@ -24,22 +32,39 @@ namespace Evnolio.SDK.DataTableAPI
 
         public event EventHandler<NotificationEventArgs> OnNotification;
         public event EventHandler<ErrorEventArgs> OnError;
+        /// <summary>The store has no connection that drops, so this is never raised.</summary>
+        public event Action OnWebSocketReconnected;
+
+        /// <summary>Notifications are delivered (in this process).</summary>
+        public Capability Capability { get { return Capability.WsPush; } }
+
+        /// <summary>Reports the progress of each value written, up to its MaxProgress.</summary>
+        public ProgressReporter ProgressTracker { get; set; }
 
         /// <summary>The project's cells, most recently written first.</summary>
-        public List<CellInfo> Cells
+        public List<CellInfo> Cells { get { return GetCells(); } }
+
+        public List<CellInfo> GetCells()
         {
-            get
+            lock (Store.Sync)
             {
-                lock (Store.Sync)
-                {
-                    var folder = Open(false);
-                    return (Directory.Exists(folder) ? Directory.GetFiles(folder, "*.json") : new string[0])
-                        .Select(Store.Read<CellInfo>).OrderByDescending(c => c.Metadata.Modify.Time).ToList();
-                }
+                var folder = Open(false);
+                return (Directory.Exists(folder) ? Directory.GetFiles(folder, "*.json") : new string[0])
+                    .Select(Store.Read<CellInfo>).OrderByDescending(c => c.Metadata.Modify.Time).ToList();
             }
         }
 
+        public CellInfo CreateCell(string value, ClientMetadata clientMetadata)
+        {
+            return Create(StreamUtils.GenerateStreamFromString(value), clientMetadata);
+        }
+
         public CellInfo CreateCell(Stream value, ClientMetadata clientMetadata)
+        {
+            return Create(value, clientMetadata);
+        }
+
+        public CellInfo Create(Stream value = null, ClientMetadata userMetadata = null)
         {
             CellInfo cell;
             lock (Store.Sync)
@@ -49,7 +74,7 @@ namespace Evnolio.SDK.DataTableAPI
                 cell = new CellInfo
                 {
                     CellId = Guid.NewGuid().ToString("N"),
-                    ClientMetadata = clientMetadata ?? new ClientMetadata(),
+                    ClientMetadata = userMetadata ?? new ClientMetadata(),
                     Metadata = new Metadata { Create = new Timestamp(now), Modify = new Timestamp(now) }
                 };
                 Save(folder, cell, value ?? Stream.Null);
@@ -58,8 +83,18 @@ namespace Evnolio.SDK.DataTableAPI
             return cell;
         }
 
-        /// <summary>Reads a cell; withValue and withInfo choose the parts the result carries.</summary>
         public Cell GetCell(string cellId, bool withValue, bool withInfo)
+        {
+            return Get(cellId, withValue, withInfo);
+        }
+
+        public Task<Cell> GetAsync(string cellId, bool withValue, bool withInfo)
+        {
+            return Task.Run(() => Get(cellId, withValue, withInfo));
+        }
+
+        /// <summary>Reads a cell; withValue and withInfo choose the parts the result carries.</summary>
+        public Cell Get(string cellId, bool withValue, bool withInfo)
         {
             lock (Store.Sync)
             {
@@ -73,7 +108,12 @@ namespace Evnolio.SDK.DataTableAPI
         /// <summary>Writes the bytes of the stream, from its position, as the cell's value.</summary>
         public CellInfo SetCell(string cellId, Stream value)
         {
-            return Write(cellId, value, null, false);
+            return Set(cellId, value, null, false);
+        }
+
+        public Task<CellInfo> SetAsync(string cellId, Stream value, ClientMetadata clientMetadata, bool ignoreValue)
+        {
+            return Task.Run(() => Set(cellId, value, clientMetadata, ignoreValue));
         }
 
         public void DeleteCell(string cellId)
@@ -104,13 +144,23 @@ namespace Evnolio.SDK.DataTableAPI
             }
         }
 
+        public void Unsubscribe()
+        {
+            lock (subscribed)
+            {
+                List<DataTable> tables;
+                if (subscribed.TryGetValue(project.Id, out tables))
+                    tables.Remove(this);
+            }
+        }
+
         /// <summary>Checks the session and the project, and returns the folder of its cells.</summary>
         private string Open(bool write)
         {
             project.User.CheckSignedIn();
             if (!project.Reload())
                 throw new EvnolioException(string.Format("The project {0} does not exist.", project.Id));
-            if (!project.HasMember(project.User.UserName) || write && project.ReadOnly)
+            if (!project.HasMember(project.User.UserName) || write && project.IsReadOnly)
                 throw new ForbiddenException(string.Format("The project '{0}' is read-only for this user.", project.Name));
             return Store.PathOf("projects", project.Id, "cells");
         }
@@ -125,7 +175,11 @@ namespace Evnolio.SDK.DataTableAPI
             return cell;
         }
 
-        private CellInfo Write(string cellId, Stream value, ClientMetadata clientMetadata, bool ignoreValue)
+        /// <summary>
+        /// Writes the value (unless ignoreValue) and replaces the client metadata (when given): a value
+        /// write raises CellUpdate, a metadata write LABELLED and UpdateIds.
+        /// </summary>
+        public CellInfo Set(string cellId, Stream value, ClientMetadata clientMetadata, bool ignoreValue)
         {
             CellInfo cell;
             lock (Store.Sync)
@@ -142,6 +196,8 @@ namespace Evnolio.SDK.DataTableAPI
             }
             if (!ignoreValue)
                 Notify(cell, NotificationType.CellUpdate);
+            if (clientMetadata != null)
+                Notify(cell, NotificationType.LABELLED, NotificationType.UpdateIds);
             return cell;
         }
 
@@ -150,8 +206,8 @@ namespace Evnolio.SDK.DataTableAPI
             cell.Metadata.Client = project.User.Sdk.ClientRecord();
             Store.Write(Path.Combine(folder, cell.CellId + ".json"), cell);
             if (value != null)
-                using (var file = File.Create(Path.Combine(folder, cell.CellId + ".value")))
-                    value.CopyTo(file);
+                File.WriteAllBytes(Path.Combine(folder, cell.CellId + ".value"), StreamUtils.Read(value,
+                    value.CanSeek ? value.Length - value.Position : 0, ProgressTracker, ProgressTracker == null ? 0 : ProgressTracker.MaxProgress));
             project.Touch();
         }
 

@@ -12,10 +12,18 @@ namespace Evnolio.SDK.DataTableAPI
         All = 0,
         /// <summary>A cell was created.</summary>
         CellCreate = 1,
+        Add = CellCreate,
+        CREATED = CellCreate,
         /// <summary>A cell was deleted.</summary>
         CellDelete = 2,
+        Remove = CellDelete,
+        DELETED = CellDelete,
         /// <summary>A cell's value was written.</summary>
         CellUpdate = 3,
+        MODIFIED = CellUpdate,
+        /// <summary>A cell's client metadata (label, description, locked) was written.</summary>
+        LABELLED = 4,
+        Update = LABELLED,
         /// <summary>The project's key list changed (a cell created, deleted or relabelled); raised after those.</summary>
         UpdateIds = 5,
         Data = UpdateIds,
@@ -42,6 +50,7 @@ namespace Evnolio.SDK.DataTableAPI
         /// <summary>The cell as it is after the change (as it was, for a deletion).</summary>
         public CellInfo CellInfo { get; private set; }
         public CellEvent CellEvent { get; private set; }
+        public CellEvent Event { get { return CellEvent; } }
     }
 
     public class NotificationEventArgs : EventArgs

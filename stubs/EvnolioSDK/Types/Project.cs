@@ -19,13 +19,14 @@ namespace Evnolio.SDK.Types
         }
 
         public string Id { get; private set; }
-        [JsonProperty] public string Name { get; private set; }
+        [JsonProperty] public string Name { get; internal set; }
         [JsonProperty("Updated")] public DateTime UpdatedDate { get; private set; }
+        [JsonProperty("ReadOnly")] public bool IsReadOnly { get; private set; }
+        /// <summary>The user name of the project's creator.</summary>
+        [JsonProperty] public string Creator { get; internal set; }
         public DataTable DataTable { get; private set; }
 
-        [JsonProperty] internal string Creator { get; set; }
         [JsonProperty] internal List<string> Members { get; private set; }
-        [JsonProperty("ReadOnly")] internal bool ReadOnly { get; set; }
         internal User User { get; private set; }
 
         internal bool HasMember(string userName)

@@ -1,4 +1,5 @@
 // Stand-in of the Evnolio SDK's signed-in user (Evnolio.SDK.Types.User): the projects of the local store that name the user.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -14,12 +15,27 @@ namespace Evnolio.SDK.Types
         {
             Sdk = sdk;
             UserName = userName;
+            FirstName = account.FirstName;
+            LastName = account.LastName;
             Projects = new List<Project>();
             Load();
         }
 
         /// <summary>The user's projects, most recently updated first, as of the sign-in or the last UpdateProjects.</summary>
         public List<Project> Projects { get; private set; }
+        public List<Project> UserProjects { get { return Projects; } }
+        public string FirstName { get; private set; }
+        public string LastName { get; private set; }
+
+        /// <summary>First and last name, or the user name when the store gives neither.</summary>
+        public string FullName
+        {
+            get
+            {
+                var name = string.Join(" ", new[] { FirstName, LastName }.Where(n => !string.IsNullOrEmpty(n)));
+                return name.Length > 0 ? name : UserName;
+            }
+        }
 
         internal EvnolioSDK Sdk { get; private set; }
         internal string UserName { get; private set; }
@@ -30,6 +46,20 @@ namespace Evnolio.SDK.Types
         {
             CheckSignedIn();
             Load();
+        }
+
+        /// <summary>A new project of this user, listed first; null for an empty name.</summary>
+        public Project CreateNewProject(string name)
+        {
+            CheckSignedIn();
+            if (string.IsNullOrWhiteSpace(name))
+                return null;
+            var project = new Project(this, Guid.NewGuid().ToString("N")) { Name = name, Creator = UserName };
+            project.Members.Add(UserName);
+            lock (Store.Sync)
+                project.Touch();
+            Projects.Insert(0, project);
+            return project;
         }
 
         internal void CheckSignedIn()
