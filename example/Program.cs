@@ -13,9 +13,13 @@ using Evnolio.Dynamo.Converters;
 using Evnolio.Dynamo.NodeModels;
 using Evnolio.Dynamo.ZeroTouch;
 using Evnolio.Measure;
+using Evnolio.SDK;
+using Evnolio.SDK.ConnectionManager.UI;
+using Evnolio.SDK.DataTableAPI;
 using Evnolio.Serialization;
 using Evnolio.Serialization.Serializers;
 using Utils = Evnolio.Dynamo.Converters.Utils;
+using CM = Evnolio.SDK.ConnectionManager;
 
 namespace Evnolio.Example
 {
@@ -24,6 +28,7 @@ namespace Evnolio.Example
     /// </summary>
     internal static class Program
     {
+        [STAThread]
         private static int Main(string[] args)
         {
             try
@@ -38,10 +43,12 @@ namespace Evnolio.Example
                         return Plugin(args);
                     case "graph":
                         return Graph(args);
+                    case "connections":
+                        return Connections(args.Length > 1 ? args[1] : "42");
                     default:
                         Console.Error.WriteLine("usage: Evnolio.Example measure <value> <from units> <to units> | geometry"
                             + " | plugin <user> <password> <project> <key> <number>..."
-                            + " | graph <user> <password> <project> <key> <code block value> [<graph file>]");
+                            + " | graph <user> <password> <project> <key> <code block value> [<graph file>] | connections [value]");
                         return 2;
                 }
             }
@@ -175,6 +182,85 @@ namespace Evnolio.Example
         {
             return value is IList ? "[" + string.Join(", ", ((IList)value).Cast<object>().Select(Show)) + "]"
                 : value == null ? "null" : Convert.ToString(value, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Uses the connection manager as a host plug-in does, on a store made for the run in a temp folder: signs in,
+        /// links a new key, writes the value to it and reads it back. On Windows it then shows the connections grid.
+        /// </summary>
+        private static int Connections(string value)
+        {
+            var store = Path.Combine(Path.GetTempPath(), "evnolio-example-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(store);
+            File.WriteAllText(Path.Combine(store, "users.json"), "{ \"demo\": { \"Password\": \"demo\", \"FirstName\": \"Demo\" } }");
+            Environment.SetEnvironmentVariable("EVNOLIO_STORE", store);
+            try
+            {
+                var sdk = new EvnolioSDK("Example", "1.0", null);
+                sdk.Login("demo", "demo", false);
+                var project = sdk.CurrentUser.CreateNewProject("Example");
+                var key = project.DataTable.Create(userMetadata: new ClientMetadata { Label = "Height" });
+
+                var manager = new CM.EvnolioConnectionManager(sdk);
+                var connection = new CM.EvnolioConnection(CM.ConnectionDirection.ToEvnolio)
+                {
+                    ProjectId = project.Id, ProjectName = project.Name, CellId = key.CellId, CellLabel = key.ClientMetadata.Label,
+                };
+                manager.AddConnection(connection);
+                manager.SDK.Set(connection, StreamUtils.GenerateStreamFromString(value));
+                Console.WriteLine("{0} / {1}: {2}", connection.ProjectName, connection.CellLabel, manager.SDK.Get(connection));
+
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    ShowConnections(sdk, manager, connection, value);
+                return 0;
+            }
+            finally
+            {
+                Directory.Delete(store, true);
+            }
+        }
+
+        /// <summary>
+        /// The connections grid in a window, joined as a host joins it: Add and Edit open the key picker, Update sends the
+        /// value (To Evnolio) or prints the key's value (From Evnolio); Delete drops the connection by itself.
+        /// </summary>
+        private static void ShowConnections(IEvnolioSDK sdk, CM.EvnolioConnectionManager manager, CM.EvnolioConnection connection, string value)
+        {
+            manager.UI.CreateConnection += (sender, e) =>
+            {
+                var added = new CM.EvnolioConnection(e.Direction);
+                if (PickKey(sdk, added))
+                    manager.AddConnection(added);
+            };
+            manager.UI.ConnectionChanged += (sender, e) => PickKey(sdk, e.Connection);
+            manager.UI.ConnectionDataChanged += (sender, e) =>
+            {
+                if (e.Connection.Direction == CM.ConnectionDirection.ToEvnolio)
+                    manager.SDK.Set(e.Connection, StreamUtils.GenerateStreamFromString(value));
+                else
+                    Console.WriteLine("{0}: {1}", e.Connection.CellLabel, manager.SDK.Get(e.Connection));
+                CM.SDKManager.Progress.Report(100);
+            };
+            manager.UI.HighlightConnection(connection);
+            new System.Windows.Window { Title = "Connections", Width = 480, Height = 320, Content = manager.UI.ConnectionsViewControl }.ShowDialog();
+        }
+
+        /// <summary>
+        /// The project and key picker in a dialog; the key picked when it closes goes into the connection.
+        /// </summary>
+        private static bool PickKey(IEvnolioSDK sdk, CM.EvnolioConnection connection)
+        {
+            var picker = new ProjectKeySelectionViewModel(sdk);
+            var dialog = new DialogHolder { Header = "Select a key", WindowContent = new ProjectKeySelectionControl { ViewModel = picker } };
+            picker.FillValues(connection);
+            dialog.ShowDialog();
+            if (picker.SelectedCell == null)
+                return false;
+            connection.ProjectId = picker.SelectedProject.Project.Id;
+            connection.ProjectName = picker.SelectedProject.Project.Name;
+            connection.CellId = picker.SelectedCell.CellInfo.CellId;
+            connection.CellLabel = picker.SelectedCell.ItemName;
+            return true;
         }
     }
 }

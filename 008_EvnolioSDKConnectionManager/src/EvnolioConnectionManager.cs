@@ -29,7 +29,11 @@ namespace Evnolio.SDK.ConnectionManager
             }
         }
 
-        public ConnectionsUI UI { get; private set; }
+        private ConnectionsUI ui;
+        /// <summary>
+        /// Made on first use, so a host that never shows the grid runs without WPF.
+        /// </summary>
+        public ConnectionsUI UI { get { return ui ?? (ui = new ConnectionsUI(sdk, connections)); } }
         public SDKManager SDK { get; private set; }
 
         IEvnolioLogger log = LogHelper.GetLogger("SDK|CM|EvnolioConnectionManager");
@@ -44,7 +48,6 @@ namespace Evnolio.SDK.ConnectionManager
 
             }
             connections = new ObservableCollectionEx<EvnolioConnection>();
-            this.UI = new ConnectionsUI(sdk, connections);
             this.SDK = new SDKManager(sdk, connections);
         }
 
@@ -52,6 +55,15 @@ namespace Evnolio.SDK.ConnectionManager
         {
             this.SDK.RefreshConnections();
 
+            if (ui != null)
+                UpdateUserInfo();
+        }
+
+        /// <summary>
+        /// Apart from the handler, so that without the grid no call into WPF is compiled.
+        /// </summary>
+        void UpdateUserInfo()
+        {
             var userName = sdk.CurrentUser != null ? sdk.CurrentUser.FullName : string.Empty;
             UI.ConnectionsViewControl.UpdateUserInfo(userName);
         }

@@ -4,7 +4,7 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Evnolio.SDK.ConnectionManager.Exceptions;
+using static Evnolio.SDK.ConnectionManager.Exceptions;
 using Evnolio.SDK.DataTableAPI;
 using Evnolio.SDK.DataTableAPI.Cells;
 using Evnolio.SDK.Exceptions;
@@ -356,9 +356,9 @@ namespace Evnolio.SDK.ConnectionManager
                     break;
 
                 case NotifyCollectionChangedAction.Remove:
-                    if (e.NewItems != null)
+                    if (e.OldItems != null)
                     {
-                        var ids = e.OldItems.OfType<EvnolioConnection>().Select(x => x.ProjectId);
+                        var ids = connections.Select(x => x.ProjectId);
                         foreach (EvnolioConnection item in e.OldItems)
                         {
                             if (!ids.Contains(item.ProjectId))

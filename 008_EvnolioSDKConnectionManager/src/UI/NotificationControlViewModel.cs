@@ -185,8 +185,8 @@ namespace Evnolio.SDK.ConnectionManager.UI
 
             LastSentReceiveLabelContent = string.Format(Resources.MsgLastSentReceived,
                                   activeConnection.Direction == ConnectionDirection.FromEvnolio
-                                      ? Resources.SentToEvnolio.ToLower()
-                                      : Resources.ReceivedFromEvnolio.ToLower(),
+                                      ? Resources.ReceivedFromEvnolio.ToLower()
+                                      : Resources.SentToEvnolio.ToLower(),
                                   ToReadableString(diff));
             LastSentReceiveNotifyVisible = IsNotifyVisible;
 

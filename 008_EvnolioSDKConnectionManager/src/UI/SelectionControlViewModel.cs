@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using Evnolio.SDK.Logger;
+using Margin = System.Windows.Thickness;
 
 namespace Evnolio.SDK.ConnectionManager.UI
 {
