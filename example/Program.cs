@@ -16,6 +16,7 @@ using Evnolio.Measure;
 using Evnolio.SDK;
 using Evnolio.SDK.ConnectionManager.UI;
 using Evnolio.SDK.DataTableAPI;
+using Evnolio.SDK.UI.Dialogs;
 using Evnolio.Serialization;
 using Evnolio.Serialization.Serializers;
 using Utils = Evnolio.Dynamo.Converters.Utils;
@@ -186,7 +187,8 @@ namespace Evnolio.Example
 
         /// <summary>
         /// Uses the connection manager as a host plug-in does, on a store made for the run in a temp folder: signs in,
-        /// links a new key, writes the value to it and reads it back. On Windows it then shows the connections grid.
+        /// links a new key, writes the value to it and reads it back. On Windows it then shows the connections grid, the
+        /// SDK UI library's connection panel and its About dialog.
         /// </summary>
         private static int Connections(string value)
         {
@@ -211,7 +213,10 @@ namespace Evnolio.Example
                 Console.WriteLine("{0} / {1}: {2}", connection.ProjectName, connection.CellLabel, manager.SDK.Get(connection));
 
                 if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                {
                     ShowConnections(sdk, manager, connection, value);
+                    ShowPanel(sdk, manager, value);
+                }
                 return 0;
             }
             finally
@@ -233,16 +238,41 @@ namespace Evnolio.Example
                     manager.AddConnection(added);
             };
             manager.UI.ConnectionChanged += (sender, e) => PickKey(sdk, e.Connection);
-            manager.UI.ConnectionDataChanged += (sender, e) =>
-            {
-                if (e.Connection.Direction == CM.ConnectionDirection.ToEvnolio)
-                    manager.SDK.Set(e.Connection, StreamUtils.GenerateStreamFromString(value));
-                else
-                    Console.WriteLine("{0}: {1}", e.Connection.CellLabel, manager.SDK.Get(e.Connection));
-                CM.SDKManager.Progress.Report(100);
-            };
+            manager.UI.ConnectionDataChanged += (sender, e) => Transfer(manager, e.Connection, value);
             manager.UI.HighlightConnection(connection);
             new System.Windows.Window { Title = "Connections", Width = 480, Height = 320, Content = manager.UI.ConnectionsViewControl }.ShowDialog();
+        }
+
+        /// <summary>
+        /// Sends the value (To Evnolio) or prints the key's value (From Evnolio).
+        /// </summary>
+        private static void Transfer(CM.EvnolioConnectionManager manager, CM.EvnolioConnection connection, string value)
+        {
+            if (connection.Direction == CM.ConnectionDirection.ToEvnolio)
+                manager.SDK.Set(connection, StreamUtils.GenerateStreamFromString(value));
+            else
+                Console.WriteLine("{0}: {1}", connection.CellLabel, manager.SDK.Get(connection));
+            CM.SDKManager.Progress.Report(100);
+        }
+
+        /// <summary>
+        /// The SDK UI library's connection panel on the same manager, joined as a host joins it: a key picked after
+        /// From/To Evnolio becomes a connection, a row's Send or Receive transfers; then the About dialog.
+        /// </summary>
+        private static void ShowPanel(EvnolioSDK sdk, CM.EvnolioConnectionManager manager, string value)
+        {
+            var panel = new Evnolio.SDK.UI.ConnectionsUI(manager);
+            panel.OnConnectionAdded += e =>
+            {
+                var project = sdk.CurrentUser.Projects.First(p => p.Id == e.ProjectId);
+                manager.AddConnection(new CM.EvnolioConnection(e.Direction)
+                {
+                    ProjectId = project.Id, ProjectName = project.Name, CellId = e.KeyViewModel.CellId, CellLabel = e.KeyViewModel.CellLabel,
+                });
+            };
+            manager.SendReceive += (sender, e) => Transfer(manager, e.Connection, value);
+            new System.Windows.Window { Title = "Evnolio", Width = 360, Height = 480, Content = panel.EvnolioTabView }.ShowDialog();
+            new InfoDialog(sdk, "Example", "1.0").ShowDialog();
         }
 
         /// <summary>

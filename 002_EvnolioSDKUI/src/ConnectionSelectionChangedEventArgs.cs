@@ -1,5 +1,5 @@
 using System;
-using Evnolio.CM;
+using Evnolio.SDK.ConnectionManager;
 
 namespace Evnolio.SDK.UI
 {

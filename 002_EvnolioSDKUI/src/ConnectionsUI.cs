@@ -1,5 +1,5 @@
 using System.Linq;
-using Evnolio.CM;
+using Evnolio.SDK.ConnectionManager;
 using Evnolio.SDK.UI.Controls;
 using Evnolio.SDK.UI.Controls.ConnectionManager;
 

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 using System.Security.RightsManagement;
-using Evnolio.CM;
+using Evnolio.SDK.ConnectionManager;
 using Evnolio.SDK.UI.Controls;
 
 namespace Evnolio.SDK.UI

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
-using Evnolio.CM;
+using Evnolio.SDK.ConnectionManager;
 
 namespace Evnolio.SDK.UI
 {

@@ -1,4 +1,4 @@
-using Evnolio.CM;
+using Evnolio.SDK.ConnectionManager;
 using Evnolio.SDK.UI.Controls;
 using System;
 using System.Collections.Generic;

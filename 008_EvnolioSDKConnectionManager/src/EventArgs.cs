@@ -1,4 +1,5 @@
 using Evnolio.SDK.DataTableAPI;
+using Evnolio.SDK.Types;
 
 using System;
 
@@ -84,5 +85,22 @@ namespace Evnolio.SDK.ConnectionManager
         {
             Connection = connection;
         }
+    }
+    /// <summary>
+    /// Carries the user signed in after a sign-in or sign-out; null when none is.
+    /// </summary>
+    public class UpdateUserEventArgs : EventArgs
+    {
+        public User User { get; private set; }
+        public UpdateUserEventArgs(User user)
+        {
+            User = user;
+        }
+    }
+    /// <summary>
+    /// Raised when the state of a row of the connection list changed.
+    /// </summary>
+    public class ConnectionChangedEventArgs : EventArgs
+    {
     }
 }

@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Evnolio.SDK.Logger;
+using Evnolio.SDK.Types;
 
 namespace Evnolio.SDK.ConnectionManager
 {
@@ -36,6 +39,37 @@ namespace Evnolio.SDK.ConnectionManager
         public ConnectionsUI UI { get { return ui ?? (ui = new ConnectionsUI(sdk, connections)); } }
         public SDKManager SDK { get; private set; }
 
+        /// <summary>
+        /// The signed-in user; null when none is.
+        /// </summary>
+        public User CurrentUser { get { return sdk.CurrentUser; } }
+
+        /// <summary>
+        /// The connections as rows of the SDK UI library's connection list, kept in step with Connections.
+        /// </summary>
+        public ObservableCollection<EvnolioConnectionViewModel> ConnectionViewModels { get; private set; }
+
+        /// <summary>
+        /// Set by a CAD host: its rows then offer the CAD choices (mode, selection type, layer).
+        /// </summary>
+        public bool IsCad { get; set; }
+
+        /// <summary>
+        /// Raised after a sign-in or sign-out, with the user signed in now.
+        /// </summary>
+        public event EventHandler<UpdateUserEventArgs> OnUserChanged;
+
+        /// <summary>
+        /// Raised when the State of a row changed.
+        /// </summary>
+        public event Action<ConnectionChangedEventArgs> OnStateChanged;
+
+        /// <summary>
+        /// Raised by a row's send/receive command: the host sends the connection's data with SDK.Set, or
+        /// receives it with SDK.Get.
+        /// </summary>
+        public event SendReceiveEventHandler SendReceive;
+
         IEvnolioLogger log = LogHelper.GetLogger("SDK|CM|EvnolioConnectionManager");
 
         public EvnolioConnectionManager(IEvnolioSDK sdk)
@@ -48,6 +82,8 @@ namespace Evnolio.SDK.ConnectionManager
 
             }
             connections = new ObservableCollectionEx<EvnolioConnection>();
+            ConnectionViewModels = new ObservableCollection<EvnolioConnectionViewModel>();
+            connections.CollectionChanged += Connections_CollectionChanged;
             this.SDK = new SDKManager(sdk, connections);
         }
 
@@ -57,6 +93,36 @@ namespace Evnolio.SDK.ConnectionManager
 
             if (ui != null)
                 UpdateUserInfo();
+
+            if (OnUserChanged != null)
+                OnUserChanged(this, new UpdateUserEventArgs(sdk.CurrentUser));
+        }
+
+        /// <summary>
+        /// A row for each connection added, none for those removed.
+        /// </summary>
+        void Connections_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+                ConnectionViewModels.Clear();
+            if (e.OldItems != null)
+                foreach (EvnolioConnection connection in e.OldItems)
+                    ConnectionViewModels.Remove(ConnectionViewModels.First(x => x.EvnolioConnection == connection));
+            if (e.NewItems != null)
+                foreach (EvnolioConnection connection in e.NewItems)
+                    ConnectionViewModels.Add(new EvnolioConnectionViewModel(this, connection));
+        }
+
+        internal void RaiseStateChanged()
+        {
+            if (OnStateChanged != null)
+                OnStateChanged(new ConnectionChangedEventArgs());
+        }
+
+        internal void RaiseSendReceive(EvnolioConnection connection)
+        {
+            if (SendReceive != null)
+                SendReceive(this, new SendReceiveEventArgs(connection));
         }
 
         /// <summary>
@@ -76,6 +142,15 @@ namespace Evnolio.SDK.ConnectionManager
         public void RemoveConnection(EvnolioConnection connection)
         {
             connections.Remove(connection);
+        }
+
+        /// <summary>
+        /// Removes every connection, one by one, so that each is let go as RemoveConnection lets it go.
+        /// </summary>
+        public void Clear()
+        {
+            foreach (var connection in connections.ToList())
+                RemoveConnection(connection);
         }
 
         public byte[] SerializeConnectionsToBinaryArray<T>()

@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using Evnolio.CM;
+using Evnolio.SDK.ConnectionManager;
 using Evnolio.SDK.UI.Controls.ConnectionManager;
 using Evnolio.SDK.UI.Properties;
 using JetBrains.Annotations;

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using Evnolio.SDK.Types;
 using Evnolio.SDK.UI.Helpers;
+using Margin = System.Windows.Thickness;
 
 namespace Evnolio.SDK.UI.Controls
 {
@@ -40,7 +41,7 @@ namespace Evnolio.SDK.UI.Controls
         /// <summary>
         /// Static, so one logger is shared by every selection view model.
         /// </summary>
-        protected static readonly Logger.ILogger log = Logger.LogHelper.GetLogger("SDK.UI|SelectionViewModel");
+        protected static readonly Evnolio.Logger.ILogger log = Evnolio.Logger.LogHelper.GetLogger("SDK.UI|SelectionViewModel");
 
         private string cBoxText = string.Empty;
         private ObservableCollection<ComboboxItem> items;

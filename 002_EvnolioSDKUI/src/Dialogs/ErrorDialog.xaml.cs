@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Evnolio.CM;
+using Evnolio.SDK.ConnectionManager;
 
 namespace Evnolio.SDK.UI.Dialogs
 {

@@ -37,7 +37,7 @@ namespace Evnolio.SDK.UI.Dialogs
             this.sdk = sdk;
             ThemeColor = ThemeColor.White;
 
-            Title = Resources.UpdateDialogTitle;
+            Title = Properties.Resources.UpdateDialogTitle;
             UpdateButtons.Visibility = Visibility.Visible;
             UpdateText.Visibility = Visibility.Visible;
 

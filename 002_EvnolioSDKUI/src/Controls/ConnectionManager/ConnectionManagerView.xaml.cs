@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using Evnolio.CM;
+using Evnolio.SDK.ConnectionManager;
 using Evnolio.Logger;
 
 namespace Evnolio.SDK.UI.Controls.ConnectionManager

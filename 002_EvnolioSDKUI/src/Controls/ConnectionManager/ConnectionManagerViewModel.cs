@@ -1,6 +1,6 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using Evnolio.CM;
+using Evnolio.SDK.ConnectionManager;
 
 namespace Evnolio.SDK.UI.Controls.ConnectionManager
 {

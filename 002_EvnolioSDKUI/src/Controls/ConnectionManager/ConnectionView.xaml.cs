@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Input;
-using Evnolio.CM;
+using Evnolio.SDK.ConnectionManager;
 using Evnolio.Logger;
 using Evnolio.SDK.UI.Helpers;
 using System.Windows.Controls;

@@ -1,7 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
-using Evnolio.CM;
+using Evnolio.SDK.ConnectionManager;
 using Evnolio.SDK.UI.Properties;
 using System.Linq;
 
@@ -48,7 +48,7 @@ namespace Evnolio.SDK.UI.Controls.ConnectionManager
             // selection edits are not left behind.
             if (context.ConnectionManager.ConnectionViewModels.Any(x => x.State == State.EditConnectionDetails))
             {
-                MessageBox.Show(Resources.MsgEditModeIsRunning);
+                MessageBox.Show(Properties.Resources.MsgEditModeIsRunning);
                 return;
             }
 
@@ -69,7 +69,7 @@ namespace Evnolio.SDK.UI.Controls.ConnectionManager
 
             if (context.ConnectionManager.ConnectionViewModels.Any(x => x.State == State.EditConnectionDetails))
             {
-                MessageBox.Show(Resources.MsgEditModeIsRunning);
+                MessageBox.Show(Properties.Resources.MsgEditModeIsRunning);
                 return;
             }
 

@@ -253,7 +253,7 @@ namespace Evnolio.SDK.UI.Controls.ConnectionManager
                 {
                     // A read-only project gets its own message; any other failure is reported as a
                     // missing project.
-                    MessageBox.Show(this.SelectedProject.IsReadOnly ? string.Format(Resources.MsgProjectReadonly, this.SelectedProject.Name) : Resources.MsgProjectNotFound);
+                    MessageBox.Show(this.SelectedProject.IsReadOnly ? string.Format(Resources.MsgProjectReadonly, this.SelectedProject.Project.Name) : Resources.MsgProjectNotFound);
                 }
 
                 // try to update the list
