@@ -133,7 +133,8 @@ namespace Evnolio.Dynamo.NodeModelsWpf
             treeItemPanel.Orientation = System.Windows.Controls.Orientation.Horizontal;
 
             Label classNameLabel = new Label();
-            classNameLabel.Content = name.ToString();
+            // Several Mode names share each value, so the label names the mode itself, not name.ToString().
+            classNameLabel.Content = name == Mode.OnlyOnceOnCreation ? nameof(Mode.OnlyOnceOnCreation) : nameof(Mode.AlwaysUpToDate);
 
             // Both buttons share one handler, which works out the mode from the sender.
             rButton.Checked += SelectItemsGroup;

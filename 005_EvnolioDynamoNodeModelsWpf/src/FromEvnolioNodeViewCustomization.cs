@@ -98,8 +98,8 @@ namespace Evnolio.Dynamo.NodeModelsWpf
             if (string.IsNullOrEmpty(projId))
             {
                 ClearComboBox();
-                itemNewKey.Visibility = Visibility.Hidden;
-                itemPullData.Visibility = Visibility.Hidden;
+                itemNewKey.Visibility = Visibility.Collapsed;
+                itemPullData.Visibility = Visibility.Collapsed;
                 createCellButton.IsEnabled = false;
                 return;
             }
@@ -155,8 +155,8 @@ namespace Evnolio.Dynamo.NodeModelsWpf
         private void LoggedOut()
         {
             logLabel.Header = Resources.LabelLogIn;
-            itemPullData.Visibility = Visibility.Hidden;
-            itemNewKey.Visibility = Visibility.Hidden;
+            itemPullData.Visibility = Visibility.Collapsed;
+            itemNewKey.Visibility = Visibility.Collapsed;
             createCellButton.IsEnabled = false;
             selectionComboBox.IsEnabled = false;
             ClearComboBox();
@@ -180,7 +180,7 @@ namespace Evnolio.Dynamo.NodeModelsWpf
             itemPullData = new MenuItem()
             {
                 Header = "Pull data",
-                Visibility = Visibility.Hidden
+                Visibility = Visibility.Collapsed
             };
             nodeView.MainContextMenu.Items.Add(itemPullData);
             // A TextBox as the menu header lets the user type a cell name straight in the context
@@ -194,7 +194,7 @@ namespace Evnolio.Dynamo.NodeModelsWpf
             itemNewKey = new MenuItem()
             {
                 Header = newCellItem,
-                Visibility = Visibility.Hidden
+                Visibility = Visibility.Collapsed
             };
             nodeView.MainContextMenu.Items.Add(itemNewKey);
 
@@ -289,7 +289,7 @@ namespace Evnolio.Dynamo.NodeModelsWpf
             var isItemSelected = selectionComboBox.SelectCellById(itemPullData, id);
             if (!isItemSelected)
             {
-                itemPullData.Visibility = Visibility.Hidden;
+                itemPullData.Visibility = Visibility.Collapsed;
             }
         }
 
@@ -378,7 +378,7 @@ namespace Evnolio.Dynamo.NodeModelsWpf
                 // choosing it creates a cell with that name and no description.
                 if (selectedCell.IsCreateNewItem)
                 {
-                    var cellName = Utils.GetTextInQuotes(selectedCell.ItemName);
+                    var cellName = SDK.UI.Utils.GetTextInQuotes(selectedCell.ItemName);
                     CreateNewCell(cellName, string.Empty);
                 }
                 else if (selectedCell.CellInfo.CellId != model.CurrentCellId)
@@ -451,8 +451,8 @@ namespace Evnolio.Dynamo.NodeModelsWpf
             if (port.Index == 0)
             {
                 model.CurrentProject = null;
-                itemNewKey.Visibility = Visibility.Hidden;
-                itemPullData.Visibility = Visibility.Hidden;
+                itemNewKey.Visibility = Visibility.Collapsed;
+                itemPullData.Visibility = Visibility.Collapsed;
                 createCellButton.IsEnabled = false;
                 ClearComboBox();
             }
