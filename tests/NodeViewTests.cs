@@ -41,6 +41,9 @@ namespace Evnolio.Tests
             return form;
         }
 
+        /// <summary>
+        /// A name alone enables OK: the description may be left empty.
+        /// </summary>
         [Fact]
         public void OkIsEnabledOnlyWithAName()
         {
@@ -69,15 +72,6 @@ namespace Evnolio.Tests
 
             var first = ZeroTouchCoreWrapper.GetProjectCells(string.Empty, Guid.NewGuid().ToString(), string.Empty, project.Id).First().Cell;
             Assert.Equal(new[] { "Height", "of the tower" }, new[] { first.ClientMetadata.Label, first.ClientMetadata.Description });
-        }
-
-        [Fact]
-        public void DescriptionMayBeLeftEmpty()
-        {
-            using (var form = Answer("Depth", string.Empty))
-            {
-                Assert.Equal(new[] { "Depth", string.Empty }, new[] { form.CellName, form.CellDescription });
-            }
         }
     }
 }
