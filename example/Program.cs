@@ -89,7 +89,7 @@ namespace Evnolio.Example
             var json = DataProcessor.StoreObject(value, settings);
             Console.WriteLine(json);
             foreach (var item in (IList)DataProcessor.PopulateObject<DynamoDataWrapper>(DataSerializer.Deserialize<object>(json), settings).Value)
-                Console.WriteLine(item is IList ? "[" + string.Join(", ", ((IList)item).Cast<object>()) + "]" : item);
+                Console.WriteLine(Show(item));
             return 0;
         }
 

@@ -23,16 +23,9 @@ namespace Evnolio.Tests
         /// <summary>A session of the store's user, who has a new project with one key.</summary>
         public ConnectionManagerTests(StoreFixture store)
         {
-            sdk = SignIn();
+            sdk = StoreFixture.Session();
             project = sdk.CurrentUser.CreateNewProject("Tower");
             key = project.DataTable.Create(userMetadata: new ClientMetadata { Label = "Height" });
-        }
-
-        private static EvnolioSDK SignIn()
-        {
-            var session = new EvnolioSDK("Tests", "1.0", null);
-            session.Login(StoreFixture.User, StoreFixture.Password, false);
-            return session;
         }
 
         private EvnolioConnection Link(CellInfo cell)
@@ -49,7 +42,7 @@ namespace Evnolio.Tests
         /// <summary>The same project, as another session (another client of the same user) sees it.</summary>
         private DataTable TableOfAnotherSession()
         {
-            return SignIn().CurrentUser.UserProjects.Single(p => p.Id == project.Id).DataTable;
+            return StoreFixture.Session().CurrentUser.UserProjects.Single(p => p.Id == project.Id).DataTable;
         }
 
         [Fact]

@@ -63,9 +63,7 @@ namespace Evnolio.Tests
 
         public SdkUiConnectionListTests(StoreFixture store)
         {
-            var sdk = new EvnolioSDK("Tests", "1.0", null);
-            sdk.Login(StoreFixture.User, StoreFixture.Password, false);
-            manager = new EvnolioConnectionManager(sdk);
+            manager = new EvnolioConnectionManager(StoreFixture.Session());
             list = new ConnectionManagerViewModel(manager);
         }
 

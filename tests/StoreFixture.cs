@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Evnolio.Dynamo;
+using Evnolio.SDK;
 using Evnolio.SDK.DataTableAPI;
 using Evnolio.SDK.Types;
 using Xunit;
@@ -31,6 +32,16 @@ namespace Evnolio.Tests
         public void SignIn()
         {
             SDKHolder.Instance.EvnolioSDK.Login(User, Password, false);
+        }
+
+        /// <summary>
+        /// Another session of the store's user, as another client (a host plug-in of the SDK libraries) opens one.
+        /// </summary>
+        public static EvnolioSDK Session()
+        {
+            var session = new EvnolioSDK("Tests", "1.0", null);
+            session.Login(User, Password, false);
+            return session;
         }
 
         /// <summary>

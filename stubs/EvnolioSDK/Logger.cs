@@ -25,6 +25,23 @@ namespace Evnolio.Logger
             return new TraceLogger(name);
         }
 
+        /// <summary>
+        /// Writes one line through Trace for either logging family; a format its arguments do not fit is written as it is.
+        /// </summary>
+        internal static void Write(string level, string name, string format, object[] args)
+        {
+            string text;
+            try
+            {
+                text = args == null || args.Length == 0 ? format : string.Format(CultureInfo.InvariantCulture, format, args);
+            }
+            catch (FormatException)
+            {
+                text = format;
+            }
+            System.Diagnostics.Trace.WriteLine(string.Format("{0} [{1}] {2}", level, name, text));
+        }
+
         private class TraceLogger : ILogger
         {
             private readonly string name;
@@ -46,16 +63,7 @@ namespace Evnolio.Logger
 
             private void Write(string level, string format, object[] args)
             {
-                string text;
-                try
-                {
-                    text = args == null || args.Length == 0 ? format : string.Format(CultureInfo.InvariantCulture, format, args);
-                }
-                catch (FormatException)
-                {
-                    text = format;
-                }
-                System.Diagnostics.Trace.WriteLine(string.Format("{0} [{1}] {2}", level, name, text));
+                LogHelper.Write(level, name, format, args);
             }
         }
     }
@@ -96,16 +104,7 @@ namespace Evnolio.SDK.Logger
 
         private void Write(string level, string format, params object[] args)
         {
-            string text;
-            try
-            {
-                text = args == null || args.Length == 0 ? format : string.Format(CultureInfo.InvariantCulture, format, args);
-            }
-            catch (FormatException)
-            {
-                text = format;
-            }
-            System.Diagnostics.Trace.WriteLine(string.Format("{0} [{1}] {2}", level, name, text));
+            Evnolio.Logger.LogHelper.Write(level, name, format, args);
         }
     }
 }
