@@ -110,5 +110,33 @@ namespace Evnolio.Tests
             }
             Assert.Equal("[1,null]", StoreFixture.ValueOf(open));
         }
+
+        [Fact]
+        public void LogInAfterLogOutSignsInTheUserThatEvnolioUserNames()
+        {
+            var project = store.NewProject();
+            var loggedIn = 0;
+            Action count = () => loggedIn++;
+            SDKHolder.Instance.LoggedIn += count;
+            try
+            {
+                SDKHolder.Instance.LogOut();
+                Environment.SetEnvironmentVariable("EVNOLIO_USER", null);
+                SDKHolder.Instance.LogIn();
+                Assert.False(SDKHolder.Instance.IsLoggedIn);
+
+                Environment.SetEnvironmentVariable("EVNOLIO_USER", StoreFixture.User);
+                SDKHolder.Instance.LogIn();
+                Assert.Equal(1, loggedIn);
+                SDKHolder.Instance.UpdateProjects();
+                Assert.Contains(SDKHolder.Instance.Projects, p => p.Id == project.Id);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("EVNOLIO_USER", null);
+                SDKHolder.Instance.LoggedIn -= count;
+                store.SignIn();
+            }
+        }
     }
 }

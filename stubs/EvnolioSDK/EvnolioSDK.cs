@@ -61,9 +61,14 @@ namespace Evnolio.SDK
             return SignIn(userName, account);
         }
 
-        /// <summary>The service's browser sign-in. There is no browser here: it signs in the named user of the store, if known.</summary>
+        /// <summary>
+        /// The service's browser sign-in. There is no browser here: it signs in the named user of the store, or, with no
+        /// name, the user that EVNOLIO_USER names, as the browser would; an unknown or unset user is refused.
+        /// </summary>
         public User Login(string userName, string authorizationUrl)
         {
+            if (string.IsNullOrEmpty(userName))
+                userName = Store.User;
             var account = Accounts.Find(userName);
             if (account == null)
                 throw new InvalidCredentialsException("No user of the store is named for the sign-in.");

@@ -31,6 +31,12 @@ namespace Evnolio.SDK.Assets.Management
             }
         }
 
+        /// <summary>The user that signs in where the service would ask in a browser (EVNOLIO_USER).</summary>
+        internal static string User
+        {
+            get { return Environment.GetEnvironmentVariable("EVNOLIO_USER"); }
+        }
+
         /// <summary>A path in the store. A store folder that does not exist is a service that cannot be reached.</summary>
         internal static string PathOf(params string[] parts)
         {
