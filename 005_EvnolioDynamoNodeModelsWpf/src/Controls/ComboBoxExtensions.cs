@@ -56,15 +56,17 @@ namespace Evnolio.Dynamo.NodeModelsWpf.Controls
             var text = comboBox.Text ?? string.Empty;
             var search = string.IsNullOrWhiteSpace(text) || text == Resources.DefaultSearchCellText
                 || text == Resources.LogInMessage || (selected != null && text == selected.ItemName) ? string.Empty : text;
-            var createNew = comboBox.Items.SourceCollection.OfType<CellControl>().FirstOrDefault(c => c.IsCreateNewItem);
+            comboBox.Items.Filter = item => ((CellControl)item).IsCreateNewItem
+                ? search.Length > 0
+                : ((CellControl)item).ItemName.IndexOf(search, StringComparison.OrdinalIgnoreCase) >= 0;
+            // Named after the filter is set: with a typed text the entry is shown, so the list is never empty here
+            // (an empty list has no logical children, see Cells).
+            var createNew = Cells(comboBox).FirstOrDefault(c => c.IsCreateNewItem);
             if (createNew != null)
             {
                 createNew.ItemName = string.Format(SDK.UI.Properties.Resources.CREATE_NEW_KEY,
                     SDK.UI.Utils.GetUniqueName(Keys(comboBox).Select(c => c.ItemName), search));
             }
-            comboBox.Items.Filter = item => ((CellControl)item).IsCreateNewItem
-                ? search.Length > 0
-                : ((CellControl)item).ItemName.IndexOf(search, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         /// <summary>
@@ -95,7 +97,17 @@ namespace Evnolio.Dynamo.NodeModelsWpf.Controls
         /// </summary>
         private static IEnumerable<CellControl> Keys(ComboBox comboBox)
         {
-            return comboBox.Items.SourceCollection.OfType<CellControl>().Where(c => !c.IsCreateNewItem);
+            return Cells(comboBox).Where(c => !c.IsCreateNewItem);
+        }
+
+        /// <summary>
+        /// All items of the list. The views add them to Items directly, and in that mode Items (and its
+        /// SourceCollection, which is Items itself) enumerates only what the filter shows; the items added directly
+        /// are the combo box's logical children, which WPF enumerates from the unfiltered list while any item is shown.
+        /// </summary>
+        private static IEnumerable<CellControl> Cells(ComboBox comboBox)
+        {
+            return LogicalTreeHelper.GetChildren(comboBox).OfType<CellControl>();
         }
     }
 }
