@@ -187,8 +187,9 @@ namespace Evnolio.Example
 
         /// <summary>
         /// Uses the connection manager as a host plug-in does, on a store made for the run in a temp folder: signs in,
-        /// links a new key, writes the value to it and reads it back. On Windows it then shows the connections grid, the
-        /// SDK UI library's connection panel and its About dialog.
+        /// links a new key, writes the value to it and reads it back. On Windows it signs in through the login library's
+        /// dialog, then shows the connections grid, the SDK UI library's connection panel and its About dialog, and the
+        /// login library's update prompt.
         /// </summary>
         private static int Connections(string value)
         {
@@ -199,7 +200,14 @@ namespace Evnolio.Example
             try
             {
                 var sdk = new EvnolioSDK("Example", "1.0", null);
-                sdk.Login("demo", "demo", false);
+                IEvnolioSDK session = sdk;
+                var windows = Environment.OSVersion.Platform == PlatformID.Win32NT;
+                // On Windows the login library's dialog signs in: enter demo / demo.
+                if ((windows ? session.ShowLoginDialog() : sdk.Login("demo", "demo", false)) == null)
+                {
+                    Console.Error.WriteLine("error: not signed in");
+                    return 1;
+                }
                 var project = sdk.CurrentUser.CreateNewProject("Example");
                 var key = project.DataTable.Create(userMetadata: new ClientMetadata { Label = "Height" });
 
@@ -212,10 +220,11 @@ namespace Evnolio.Example
                 manager.SDK.Set(connection, StreamUtils.GenerateStreamFromString(value));
                 Console.WriteLine("{0} / {1}: {2}", connection.ProjectName, connection.CellLabel, manager.SDK.Get(connection));
 
-                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                if (windows)
                 {
                     ShowConnections(sdk, manager, connection, value);
                     ShowPanel(sdk, manager, value);
+                    session.ShowUpdatePrompt();
                 }
                 return 0;
             }
