@@ -68,7 +68,7 @@ namespace Evnolio.Tests
         public static string ValueOf(CellWrapper key)
         {
             using (var stream = key.Project.DataTable.GetCell(key.Cell.CellId, true, true).Value.Stream)
-                return new StreamReader(stream).ReadToEnd();
+                return stream.GetStringFromStream();
         }
     }
 
