@@ -59,8 +59,8 @@ namespace Evnolio.Dynamo.NodeModelsWpf.Controls
             comboBox.Items.Filter = item => ((CellControl)item).IsCreateNewItem
                 ? search.Length > 0
                 : ((CellControl)item).ItemName.IndexOf(search, StringComparison.OrdinalIgnoreCase) >= 0;
-            // Named after the filter is set: with a typed text the entry is shown, so the list is never empty here
-            // (an empty list has no logical children, see Cells).
+            // Named after the filter is set: a typed text shows the entry, so Cells finds it even when the filter
+            // shows no key (a list that shows nothing has no logical children, see Cells).
             var createNew = Cells(comboBox).FirstOrDefault(c => c.IsCreateNewItem);
             if (createNew != null)
             {
