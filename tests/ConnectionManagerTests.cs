@@ -101,6 +101,41 @@ namespace Evnolio.Tests
         }
 
         [Fact]
+        public void ReplacedConnectionKeepsOneSubscriptionPerProject()
+        {
+            var podium = sdk.CurrentUser.CreateNewProject("Podium");
+            var podiumKey = podium.DataTable.Create(userMetadata: new ClientMetadata { Label = "Area" });
+            Func<EvnolioConnection> podiumLink = () => new EvnolioConnection(ConnectionDirection.FromEvnolio) { ProjectId = podium.Id, CellId = podiumKey.CellId };
+            var manager = new EvnolioConnectionManager(sdk);
+            manager.AddConnection(Link(key));
+            manager.AddConnection(Link(key));
+            manager.AddConnection(podiumLink());
+            var changes = 0;
+            manager.SDK.DataChanged += (sender, e) => changes++;
+
+            ((ObservableCollectionEx<EvnolioConnection>)manager.Connections)[0] = podiumLink();
+            TableOfAnotherSession().Set(key.CellId, StreamUtils.GenerateStreamFromString("3"), null, false);
+            Assert.Equal(1, changes);
+            StoreFixture.Session().CurrentUser.UserProjects.Single(p => p.Id == podium.Id).DataTable
+                .Set(podiumKey.CellId, StreamUtils.GenerateStreamFromString("4"), null, false);
+            Assert.Equal(3, changes);
+        }
+
+        [Fact]
+        public void ClearedItemsNoLongerRaiseListItemChanged()
+        {
+            var connection = Link(key);
+            var list = new ObservableCollectionEx<EvnolioConnection> { connection };
+            var raised = 0;
+            list.ListItemChanged += (sender, e) => raised++;
+
+            list.Clear();
+            connection.CellLabel = "Width";
+
+            Assert.Equal(0, raised);
+        }
+
+        [Fact]
         public void SavedConnectionsComeBackWithTheirAccess()
         {
             var manager = new EvnolioConnectionManager(sdk);
@@ -120,6 +155,37 @@ namespace Evnolio.Tests
             Assert.Equal(new[] { "Height", "Width" }, back.Select(c => c.CellLabel));
             Assert.Equal(new[] { true, false }, back.Select(c => c.HasAccess));
             Assert.Equal("7", restored.SDK.Get(back[0]));
+
+            // Restoring again into the same manager lets the connections it had go first.
+            restored.RestoreConnectionsFromBinary<EvnolioConnection>(saved);
+            var changes = 0;
+            restored.SDK.DataChanged += (sender, e) => changes++;
+            TableOfAnotherSession().Set(kept.CellId, StreamUtils.GenerateStreamFromString("8"), null, false);
+            Assert.Equal(1, changes);
+        }
+
+        [Serializable]
+        public class HostConnection : EvnolioConnection
+        {
+            public HostConnection() : base(ConnectionDirection.ToEvnolio) { }
+            public List<string> Layers;
+            public object Tag;
+        }
+
+        [Fact]
+        public void SavedDataRestoresOnlyConnectionsAndTheirFields()
+        {
+            var manager = new EvnolioConnectionManager(sdk);
+            var connection = new HostConnection { ProjectId = project.Id, CellId = key.CellId, Layers = new List<string> { "Walls" } };
+            manager.AddConnection(connection);
+            var restored = new EvnolioConnectionManager(sdk);
+
+            restored.RestoreConnectionsFromBinary<HostConnection>(manager.SerializeConnectionsToBinaryArray<HostConnection>());
+            Assert.Equal("Walls", restored.Connections.OfType<HostConnection>().Single().Layers.Single());
+
+            connection.Tag = new System.Collections.ArrayList();
+            Assert.Throws<Exceptions.FatalCMException>(() => restored.RestoreConnectionsFromBinary<HostConnection>(manager.SerializeConnectionsToBinaryArray<HostConnection>()));
+            Assert.Single(restored.Connections);
         }
 
         [Fact]
@@ -155,6 +221,13 @@ namespace Evnolio.Tests
                 Assert.StartsWith(direction == ConnectionDirection.FromEvnolio ? "Last received from evnolio: " : "Last sent to evnolio: ",
                     status.LastSentReceiveLabelContent);
             }
+
+            var old = Link(key);
+            old.ConnectionLastUpdatedDate = DateTime.Now.AddDays(-2);
+            var oldStatus = new NotificationControlViewModel();
+            oldStatus.SetConnection(old);
+            Assert.StartsWith("Last updated ", oldStatus.LastSentReceiveLabelContent);
+            Assert.True(oldStatus.LastSentReceiveNotifyVisible);
         }
     }
 }

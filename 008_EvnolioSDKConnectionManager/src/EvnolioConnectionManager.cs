@@ -183,7 +183,7 @@ namespace Evnolio.SDK.ConnectionManager
 
                 if (!conns.Any()) return;
 
-                connections.Clear();
+                Clear();
 
                 List<Types.Project> userProjects = null;
                 if (sdk.CurrentUser != null)

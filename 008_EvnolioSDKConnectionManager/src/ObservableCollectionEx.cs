@@ -23,6 +23,15 @@ namespace Evnolio.SDK.ConnectionManager
             AddOrRemoveListToPropertyChanged(e.OldItems, false);
         }
 
+        /// <summary>
+        /// A reset carries no old items, so the handlers are taken off the items before they go.
+        /// </summary>
+        protected override void ClearItems()
+        {
+            AddOrRemoveListToPropertyChanged(this.ToList(), false);
+            base.ClearItems();
+        }
+
         void AddOrRemoveListToPropertyChanged(IList list, bool add)
         {
             if (list != null)
@@ -33,7 +42,7 @@ namespace Evnolio.SDK.ConnectionManager
 
         void ListItemPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            OnListItemChanged(this, e);
+            OnListItemChanged(sender, e);
         }
 
         void OnListItemChanged(object sender, PropertyChangedEventArgs e)

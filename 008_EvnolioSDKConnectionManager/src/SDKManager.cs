@@ -227,9 +227,9 @@ namespace Evnolio.SDK.ConnectionManager
         /// </summary>
         internal void RefreshConnections()
         {
-            // With no user signed in, the list is empty, so every link ends up with HasAccess
+            // With no user signed in or no project list, the list is empty, so every link ends up with HasAccess
             // false.
-            var userProjects = sdk.CurrentUser != null ? sdk.CurrentUser.UserProjects : new List<Project>();
+            var userProjects = sdk.CurrentUser?.UserProjects ?? new List<Project>();
             // Holds the projects subscribed during this pass, so a project shared by several links
             // gets one subscription and one set of handlers.
             var subscribedProjects = new List<string>();
@@ -379,12 +379,12 @@ namespace Evnolio.SDK.ConnectionManager
 
                 case NotifyCollectionChangedAction.Replace:
 
-                    // Replace first drops subscriptions of old projects that aren't among the new
-                    // items. It then subscribes new projects that weren't among the old items, so
-                    // a project that stays keeps its single subscription.
+                    // Replace first drops subscriptions of old projects that no link uses any more.
+                    // It then subscribes new projects that no link used before, so a project that
+                    // stays keeps its single subscription.
                     if (e.NewItems != null)
                     {
-                        var newIds = e.NewItems.OfType<EvnolioConnection>().Select(x => x.ProjectId);
+                        var newIds = connections.Select(x => x.ProjectId);
                         foreach (EvnolioConnection item in e.OldItems)
                         {
                             if (!newIds.Contains(item.ProjectId))
@@ -403,7 +403,7 @@ namespace Evnolio.SDK.ConnectionManager
 
                     if (e.OldItems != null)
                     {
-                        var oldIds = e.OldItems.OfType<EvnolioConnection>().Select(x => x.ProjectId);
+                        var oldIds = connections.Except(e.NewItems.OfType<EvnolioConnection>()).Concat(e.OldItems.OfType<EvnolioConnection>()).Select(x => x.ProjectId);
                         foreach (EvnolioConnection item in e.NewItems)
                         {
                             if (!oldIds.Contains(item.ProjectId))

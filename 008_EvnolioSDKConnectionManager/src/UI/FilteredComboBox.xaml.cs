@@ -193,9 +193,10 @@ namespace Evnolio.SDK.ConnectionManager.UI
                     AttachTextBoxEvent();
                 }
                 filteredComboBox.Items.Filter = null;
-                // Clears the private highlighted-item field of ComboBox by reflection; if that
-                // field is missing, GetField returns null and the exception is logged here.
-                filteredComboBox.GetType().GetField("_highlightedInfo", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(filteredComboBox, null);
+                // Clears the private highlighted-item field of ComboBox by reflection (a private
+                // field is found on its declaring type only); if that field is missing, GetField
+                // returns null and the exception is logged here.
+                typeof(ComboBox).GetField("_highlightedInfo", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(filteredComboBox, null);
             }
             catch (Exception ex)
             {

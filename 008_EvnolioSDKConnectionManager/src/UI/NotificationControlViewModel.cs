@@ -177,8 +177,10 @@ namespace Evnolio.SDK.ConnectionManager.UI
             if (interval < 0)
             {
                 LastSentReceiveLabelContent = string.Format("Last updated {0}", activeConnection.ServerLastUpdatedDate.ToString(CultureInfo.CurrentCulture));
-                OnPropertyChanged("LastSentReceiveNotifyVisible");
+                LastSentReceiveNotifyVisible = IsNotifyVisible;
                 OnPropertyChanged("LastSentReceiveLabelContent");
+                OnPropertyChanged("HasChangesLabelContent");
+                OnPropertyChanged("HasChangesNotifyVisible");
                 return;
             }
             notificationTimer.Interval = interval;

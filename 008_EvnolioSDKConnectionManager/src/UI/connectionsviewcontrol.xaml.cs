@@ -293,13 +293,13 @@ namespace Evnolio.SDK.ConnectionManager.UI
         private void ConnectionsTab_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // SelectionChanged bubbles up from the DataGrid too; only an event from the TabControl
-            // changes the direction.
+            // changes the direction, hides the progress and filters again.
             var tabConrol = e.Source as TabControl;
 
-            if (tabConrol != null)
-            {
-                direction = tabConrol.SelectedItem == FromEvnolioTabItem ? ConnectionDirection.FromEvnolio : ConnectionDirection.ToEvnolio;
-            }
+            if (tabConrol == null)
+                return;
+
+            direction = tabConrol.SelectedItem == FromEvnolioTabItem ? ConnectionDirection.FromEvnolio : ConnectionDirection.ToEvnolio;
 
             // Null check covers calls made during InitializeComponent, before the bar is created;
             // a tab switch hides any running progress.
