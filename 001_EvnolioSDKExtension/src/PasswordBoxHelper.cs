@@ -11,11 +11,6 @@ namespace Evnolio.SDK.Extension
     {
         public static readonly DependencyProperty WatermarkProperty = DependencyProperty.RegisterAttached("Watermark", typeof(string), typeof(PasswordBoxHelper), new UIPropertyMetadata(null, WatermarkChanged));
         public static readonly DependencyProperty ShowWatermarkProperty = DependencyProperty.RegisterAttached("ShowWatermark", typeof(bool), typeof(PasswordBoxHelper), new UIPropertyMetadata(false));
-        /// <summary>
-        /// Static, so event handlers are attached only to the first PasswordBox whose Watermark
-        /// changes. Later boxes get only the initial check.
-        /// </summary>
-        private static bool isInitialized = false;
 
         public static string GetWatermark(DependencyObject obj)
         {
@@ -45,15 +40,18 @@ namespace Evnolio.SDK.Extension
 
             // Sets ShowWatermark at once, before any password or focus event arrives.
             CheckShowWatermark(pwdBox);
-            if (!isInitialized)
-            {
-                pwdBox.PasswordChanged += pwd_PasswordChanged;
-                pwdBox.Unloaded += pwd_Unloaded;
-                pwdBox.LostFocus += pwd_LostFocus;
-                pwdBox.GotFocus += pwd_GotFocus;
-
-                isInitialized = true;
-            }
+            // Every box gets the handlers, once each: they are removed first, so a second change
+            // of the watermark adds none twice.
+            pwdBox.PasswordChanged -= pwd_PasswordChanged;
+            pwdBox.Loaded -= pwd_Loaded;
+            pwdBox.Unloaded -= pwd_Unloaded;
+            pwdBox.LostFocus -= pwd_LostFocus;
+            pwdBox.GotFocus -= pwd_GotFocus;
+            pwdBox.PasswordChanged += pwd_PasswordChanged;
+            pwdBox.Loaded += pwd_Loaded;
+            pwdBox.Unloaded += pwd_Unloaded;
+            pwdBox.LostFocus += pwd_LostFocus;
+            pwdBox.GotFocus += pwd_GotFocus;
         }
 
         private static void pwd_GotFocus(object sender, RoutedEventArgs e)
@@ -93,8 +91,16 @@ namespace Evnolio.SDK.Extension
             if (pwdBox == null)
                 return;
 
-            // Only PasswordChanged is detached; the focus handlers stay attached.
+            // Only PasswordChanged is detached, until the box is loaded again; the focus handlers
+            // stay attached.
             pwdBox.PasswordChanged -= pwd_PasswordChanged;
+        }
+
+        private static void pwd_Loaded(object sender, RoutedEventArgs e)
+        {
+            var pwdBox = (System.Windows.Controls.PasswordBox)sender;
+            pwdBox.PasswordChanged -= pwd_PasswordChanged;
+            pwdBox.PasswordChanged += pwd_PasswordChanged;
         }
     }
 }
