@@ -224,11 +224,12 @@ namespace Evnolio.SDK.UI.Controls
       #region | Private |
 
       /// <summary>
-      /// Attach is not guarded against repeats, so each load adds the handler again. Unload removes
-      /// only one instance and then unhooks itself, so a second unload does nothing.
+      /// Each load detaches the handler before it attaches it, so it is never there twice. Unload
+      /// removes it and then unhooks itself, so a second unload does nothing.
       /// </summary>
       private void FilteredComboBox_Loaded(object sender, RoutedEventArgs e)
       {
+         DetachTextBoxEvent();
          AttachTextBoxEvent();
       }
 
@@ -265,9 +266,9 @@ namespace Evnolio.SDK.UI.Controls
             }
             filteredComboBox.Items.Filter = null;
             // This private ComboBox field holds the highlighted entry. It is reset by reflection
-            // so a stale highlight from the filtered list does not carry over, and nothing happens
-            // if the field does not exist.
-            var propertyInfo = filteredComboBox.GetType().GetField("_highlightedInfo", BindingFlags.NonPublic | BindingFlags.Instance);
+            // (on ComboBox, the only type a private field is found on) so a stale highlight from
+            // the filtered list does not carry over, and nothing happens if the field does not exist.
+            var propertyInfo = typeof(ComboBox).GetField("_highlightedInfo", BindingFlags.NonPublic | BindingFlags.Instance);
             if (propertyInfo != null) propertyInfo.SetValue(filteredComboBox, null);
          }
          catch (Exception ex)

@@ -55,8 +55,9 @@ namespace Evnolio.SDK.UI.Dialogs
                 {                   
                     if (diagnostics.RunDiagnostics(diagnosticsCancellation))
                     {
-                        // Send blocks the worker until the UI thread runs this delegate.
-                        currentThread.Send(delegate { SendReport.IsEnabled = true; }, null);
+                        // Post does not wait for the UI thread, which may be waiting for this task
+                        // in Window_Closing.
+                        currentThread.Post(delegate { SendReport.IsEnabled = true; }, null);
                     }                    
                 });
             }
@@ -76,15 +77,17 @@ namespace Evnolio.SDK.UI.Dialogs
             {
                 Mouse.OverrideCursor = Cursors.Wait;
                 diagnosticsCancellation.Cancel();
-                // Throws when Loaded never ran and the task is null. The Send call above needs the
-                // UI thread, which is blocked here.
-                diagnosticsTask.Wait();
-                Mouse.OverrideCursor = null;
+                // The task is null when Loaded never ran.
+                diagnosticsTask?.Wait();
             }
             catch (Exception ex)
             {
                 log.Error(ex);
                 MessageBox.Show("Unable to run tests. Please contact Evnolio tech support.");
+            }
+            finally
+            {
+                Mouse.OverrideCursor = null;
             }
         }
     }

@@ -91,12 +91,13 @@ namespace Evnolio.SDK.UI.Controls.ConnectionManager
 
         /// <summary>
         /// Opens the direction popup at an absolute screen point 20 units below the send button's
-        /// top-left corner, e.g. a button at (300, 400) puts the popup at (300, 420).
+        /// top-left corner, e.g. a button at (300, 400) puts the popup at (300, 420); the button's
+        /// corner is taken from device pixels to device-independent units, as the popup places.
         /// </summary>
         private void ChangeDirection_OnClick(object sender, RoutedEventArgs e)
         {
             ChangeDirectionPopup.Placement = PlacementMode.AbsolutePoint;
-            var point = SendBtn.PointToScreen(new Point(0, 0));
+            var point = PresentationSource.FromVisual(SendBtn).CompositionTarget.TransformFromDevice.Transform(SendBtn.PointToScreen(new Point(0, 0)));
             
             this.ChangeDirectionPopup.HorizontalOffset = point.X;
             this.ChangeDirectionPopup.VerticalOffset = point.Y + 20;
@@ -330,16 +331,24 @@ namespace Evnolio.SDK.UI.Controls.ConnectionManager
 
         private void ConnectionView_OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            var oldViewModel = e.OldValue as EvnolioConnectionViewModel;
+            if (oldViewModel != null)
+                oldViewModel.SelectionInHostChanged -= SelectionInHostChanged;
             var viewModel = this.DataContext as EvnolioConnectionViewModel;
             if(viewModel != null)
             {
-                // A new handler is added on every data context change and none is removed, so a
-                // view model seen twice updates the text box twice.
-                viewModel.SelectionInHostChanged += () =>
-                {
-                    SelectionTextBox.Text = viewModel.SelectionLabel;
-                };
+                // The handler is removed from the view model that was shown before, and from this
+                // one first, so each view model updates the text box once, and only while shown.
+                viewModel.SelectionInHostChanged -= SelectionInHostChanged;
+                viewModel.SelectionInHostChanged += SelectionInHostChanged;
             }
+        }
+
+        private void SelectionInHostChanged()
+        {
+            var viewModel = this.DataContext as EvnolioConnectionViewModel;
+            if (viewModel != null)
+                SelectionTextBox.Text = viewModel.SelectionLabel;
         }
     }
 }

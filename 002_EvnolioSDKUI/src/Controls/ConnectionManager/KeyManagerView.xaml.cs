@@ -43,9 +43,8 @@ namespace Evnolio.SDK.UI.Controls.ConnectionManager
       private void NewKeyNameTxtOnGotKeyboardFocus(object sender,
                                                    KeyboardFocusChangedEventArgs keyboardFocusChangedEventArgs)
       {
-         // Clears the placeholder on focus; this also discards any typed text, since the handler
-         // does not check whether the text equals the placeholder.
-         NewKeyNameTxt.Text = string.Empty;
+         // Clears the placeholder on focus; a typed name stays.
+         if (NewKeyNameTxt.Text == Properties.Resources.PlaceholderAddBtn) NewKeyNameTxt.Text = string.Empty;
       }
 
       private void KeyContainersGrid_OnSelectionChanged(object sender, SelectionChangedEventArgs e)

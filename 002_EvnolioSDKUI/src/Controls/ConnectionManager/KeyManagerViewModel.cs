@@ -165,10 +165,9 @@ namespace Evnolio.SDK.UI.Controls.ConnectionManager
 
             try
             {
-                // StartNew with a Task result yields a nested task; awaiting the outer one only
-                // waits until LoadSelectedProject returns its inner task, so later steps may run
-                // before the keys are loaded.
-                await Task.Factory.StartNew<Task>(this.LoadSelectedProject);
+                // StartNew with a Task result yields a nested task; it is unwrapped, so the keys are
+                // loaded, and a failure to load them caught here, before the later steps run.
+                await Task.Factory.StartNew<Task>(this.LoadSelectedProject).Unwrap();
             }
             catch (Exception ex)
             {
@@ -300,8 +299,8 @@ namespace Evnolio.SDK.UI.Controls.ConnectionManager
             if (this.SelectedProject != null)
             {
                 // A key is read-only when the whole project is read-only or the cell itself is
-                // locked.
-                var isReadOnly = this.SelectedProject.Project.IsReadOnly || cell.ClientMetadata.Locked;
+                // locked; a cell without client metadata is not locked.
+                var isReadOnly = this.SelectedProject.Project.IsReadOnly || (cell.ClientMetadata != null && cell.ClientMetadata.Locked);
                 var viewModel = new KeyViewModel(cell, isReadOnly, isToEvnolioMode);
                 // The collection is bound to the UI, so it is only changed on the project's
                 // dispatcher thread.
@@ -336,7 +335,7 @@ namespace Evnolio.SDK.UI.Controls.ConnectionManager
                         if (notificationEventArgs.Notification.CellInfo.ClientMetadata != null)
                         {
                             key.CellLabel = notificationEventArgs.Notification.CellInfo.ClientMetadata.Label;
-                            key.IsReadOnly = notificationEventArgs.Notification.CellInfo.ClientMetadata.Locked;
+                            key.IsReadOnly = this.SelectedProject.Project.IsReadOnly || notificationEventArgs.Notification.CellInfo.ClientMetadata.Locked;
                         }
 
                         break;

@@ -10,13 +10,13 @@ namespace Evnolio.SDK.UI.Controls.ConnectionManager
       #region |  Constructor |
 
       /// <summary>
-      /// The cell must have non-null ClientMetadata, because its label is read here.
+      /// A cell without ClientMetadata has no label.
       /// </summary>
       public KeyViewModel(CellInfo cell, bool isReadOnly, bool isToEvnolioMode = false)
       {
          CellId = cell.CellId;
          IsReadOnly = isReadOnly;
-         CellLabel = cell.ClientMetadata.Label;
+         CellLabel = cell.ClientMetadata?.Label;
          IsToEvnolioMode = isToEvnolioMode;
       }
 
