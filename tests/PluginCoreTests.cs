@@ -96,6 +96,8 @@ namespace Evnolio.Tests
             Push(open, Mode.Push.ToString(), new List<object> { 1.0, CoordinateSystem.Identity() }, false, "error-node");
             Assert.Equal("[1,null]", StoreFixture.ValueOf(open));
             Assert.Contains(new KeyValuePair<ModelProperty, string>(ModelProperty.Error, "Evnolio: Type not supported"), sent);
+            Assert.True(SDKHolder.Instance.HasUnsupportedData(new List<object> { 1.0, CoordinateSystem.Identity() }));
+            Assert.False(SDKHolder.Instance.HasUnsupportedData(new List<object> { 1.0, Line.ByStartPointEndPoint(Point.ByCoordinates(0, 0, 0), Point.ByCoordinates(1, 0, 0)) }));
 
             SDKHolder.Instance.LogOut();
             try

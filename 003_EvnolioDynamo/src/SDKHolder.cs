@@ -65,7 +65,10 @@ namespace Evnolio.Dynamo
 
         private List<Project> projects = new List<Project>();
         private IEnumerable<Type> converterTypes = Converters.Utils.ConverterTypes;
-        private IList<Type> customConverterAttributes = new List<Type>();
+        // The types that the converters write: those of their IConverter<T>.
+        private IList<Type> customConverterAttributes = Converters.Utils.ConverterTypes.SelectMany(t => t.GetInterfaces())
+            .Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(Evnolio.Serialization.IConverter<>))
+            .Select(i => i.GetGenericArguments()[0]).ToList();
 
         private EvnolioSDK evnolioSDK;
         private bool isVersionCheck;
