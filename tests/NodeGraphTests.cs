@@ -14,6 +14,7 @@ using Evnolio.Dynamo.NodeModels;
 using Evnolio.Dynamo.NodeModels.Deprecated;
 using Evnolio.Dynamo.ZeroTouch;
 using Evnolio.SDK;
+using Evnolio.SDK.DataTableAPI;
 using Evnolio.SDK.Types;
 using RevitServices.Persistence;
 using Xunit;
@@ -150,6 +151,52 @@ namespace Evnolio.Tests
             Connect(Always(), from, 1);
             SetInStore(key, "8");
             Assert.Equal(8L, from.CachedValue.Data);
+        }
+
+        [Fact]
+        public void DeletedNodesLetGoOfTheirProject()
+        {
+            var key = StoreFixture.Key(store.NewProject("Height"), "Height");
+            var projects = ProjectNode(key.Project);
+            var from = Receive(projects, key);
+            Connect(Always(), from, 1);
+            model.ExecuteCommand(new DynamoModel.DeleteModelCommand(from.GUID));
+            model.ExecuteCommand(new DynamoModel.DeleteModelCommand(projects.GUID));
+            SDKHolder.Instance.GuidsPullData.Remove(from.GUID.ToString());
+
+            SetInStore(key, "9");
+            key.Project.DataTable.CreateCell(Stream.Null, new ClientMetadata { Label = "Width" });
+
+            Assert.DoesNotContain(from.GUID.ToString(), SDKHolder.Instance.GuidsPullData);
+            Assert.False(projects.IsModified);
+        }
+
+        [Fact]
+        public void SendToThatCouldNotSubscribeWarnsAndSubscribesWhenItsProjectIsChosenAgain()
+        {
+            var key = StoreFixture.Key(store.NewProject("Height"), "Height");
+            var other = store.NewProject("Width");
+            var projects = ProjectNode(key.Project);
+            var to = Send(projects, key, "3");
+            var changes = 0;
+            to.CellChanged = () => changes++;
+
+            SDKHolder.Instance.EvnolioSDK.Logout();
+            try
+            {
+                projects.CurrentProject = other;
+                to.UpdateModelValue(ModelProperty.CellId, other.Id);
+                Assert.Equal(ElementState.Warning, to.State);
+            }
+            finally
+            {
+                store.SignIn();
+            }
+            projects.CurrentProject = key.Project;
+            to.UpdateModelValue(ModelProperty.CellId, key.Project.Id);
+            key.Project.DataTable.CreateCell(Stream.Null, new ClientMetadata { Label = "Width" });
+
+            Assert.Equal(1, changes);
         }
 
         [Fact]

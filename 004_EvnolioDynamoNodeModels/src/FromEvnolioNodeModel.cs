@@ -234,13 +234,14 @@ namespace Evnolio.Dynamo.NodeModels
 
 
         /// <summary>
-        /// After the base dispose, shared entries are kept if a node with the same GUID still
-        /// exists in the current workspace. Removing them then would cut off that live node's value
-        /// and callback.
+        /// After the base dispose, this node's handlers leave the project's data table; shared
+        /// entries are kept if a node with the same GUID still exists in the current workspace.
+        /// Removing them then would cut off that live node's value and callback.
         /// </summary>
         public override void Dispose()
         {
             base.Dispose();
+            ManageSubscription(null);
             var nodes = ZeroTouchCoreWrapper.GetCurrentWorkspaceNodes().OfType<FromEvnolioNodeModel>();
             if (nodes.Any(el => el.GUID.ToString() == nodeId))
                 return;
@@ -371,13 +372,14 @@ namespace Evnolio.Dynamo.NodeModels
         }
 
         /// <summary>
-        /// GUID can be reassigned after construction, for example on paste or load. This re-keys
-        /// the callback under the new id, but the entry under the old id is not removed.
+        /// GUID can be reassigned after construction, for example on paste or load. This moves the
+        /// callback from the old id to the new one.
         /// </summary>
         void FromEvnolioNodeModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == Resources.GuidPropertyName)
             {
+                ZeroTouchCoreWrapper.UpdateModelValueDictionary.Remove(nodeId);
                 nodeId = GUID.ToString();
                 ZeroTouchCoreWrapper.UpdateModelValueDictionary[nodeId] = UpdateModelValue;
             }

@@ -127,6 +127,7 @@ namespace Evnolio.Dynamo.NodeModels
         public override void Dispose()
         {
             base.Dispose();
+            ManageSubscription(null);
             if (ZeroTouchCoreWrapper.UpdateModelValueDictionary.Keys.Contains(nodeId))
                 ZeroTouchCoreWrapper.UpdateModelValueDictionary.Remove(nodeId);
         }
@@ -208,8 +209,8 @@ namespace Evnolio.Dynamo.NodeModels
                 return;
             }
 
-            // If Subscribe fails, the old handlers are already detached but currentProject still
-            // points at the old project.
+            // If Subscribe fails, the old handlers are already detached, so the node is left on no
+            // project and choosing one again subscribes again.
             try
             {
                 SDKHolder.Instance.Subscribe(newProject);
@@ -217,6 +218,7 @@ namespace Evnolio.Dynamo.NodeModels
             catch (Exception ex)
             {
                 Logger.Error("Failed to Subscribe for project {0}. Details: {1}.", newProject.Name, ex);
+                currentProject = null;
                 return;
             }
 
@@ -248,6 +250,7 @@ namespace Evnolio.Dynamo.NodeModels
         {
             if (e.PropertyName == Resources.GuidPropertyName)
             {
+                ZeroTouchCoreWrapper.UpdateModelValueDictionary.Remove(nodeId);
                 nodeId = GUID.ToString();
                 ZeroTouchCoreWrapper.UpdateModelValueDictionary[nodeId] = UpdateModelValue;
             }

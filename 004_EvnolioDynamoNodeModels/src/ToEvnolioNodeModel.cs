@@ -104,6 +104,8 @@ namespace Evnolio.Dynamo.NodeModels {
 
         public override void Dispose() {
             base.Dispose();
+            // This node's handlers leave the project's data table whatever happens to the shared entries.
+            ManageSubscription(null);
             var toEvnolioNodes = ZeroTouchCoreWrapper.GetCurrentWorkspaceNodes().OfType<ToEvnolioNodeModel>();
             // Disposal can run while the same GUID is still present in the workspace, for example
             // during an undo or a copy. In that case the shared callback entries and the units
@@ -262,6 +264,10 @@ namespace Evnolio.Dynamo.NodeModels {
             }
             catch (Exception e) {
                 Logger.Error("Failed to Subscribe for project {0}. Details: {1}.", newProject.Name, e);
+                // The old project's handlers are gone, so the node is on no project; choosing one
+                // again subscribes again.
+                CurrentProject = null;
+                DispatchOnUIThread(() => Warning(e.Message, false));
                 return;
             }
 
@@ -301,10 +307,11 @@ namespace Evnolio.Dynamo.NodeModels {
             if (e.PropertyName != Properties.Resources.GuidPropertyName) {
                 return;
             }
+            // After a GUID change the callbacks move from the old id to the new one, registered
+            // with the indexer, so an existing key does not throw.
+            ZeroTouchCoreWrapper.UpdateModelValueDictionary.Remove(nodeId);
+            ZeroTouchCoreWrapper.GetModelValueDictionary.Remove(nodeId);
             nodeId = GUID.ToString();
-            // After a GUID change the callbacks are registered under the new id with the indexer,
-            // so an existing key does not throw. The entries under the old id are left in the
-            // dictionaries.
             ZeroTouchCoreWrapper.UpdateModelValueDictionary[nodeId] = UpdateModelValue;
             ZeroTouchCoreWrapper.GetModelValueDictionary[nodeId] = GetModelValue;
         }

@@ -53,7 +53,7 @@ namespace Evnolio.Dynamo.NodeModels.Deprecated
         /// <summary>
         /// Nested lists are rebuilt recursively. An item that is not a list passes through only
         /// through GetEvnolioObject, and only when it implements IConverter&lt;&gt;; otherwise it
-        /// becomes null.
+        /// becomes null at the top and stays unchanged inside a list.
         /// </summary>
         static object SortOutObjects(object value)
         {
@@ -71,13 +71,14 @@ namespace Evnolio.Dynamo.NodeModels.Deprecated
             var result = new List<object>();
             foreach (var o in objects)
             {
-                if (o is List<object>)
+                if (o is List<object> || (o != null && o.GetType().GetInterfaces().Any(el =>
+                    el.IsGenericType && el.GetGenericTypeDefinition() == typeof(IConverter<>))))
                 {
                     result.Add(SortOutObjects(o));
                 }
                 else
                 {
-                    // Non-list items inside a list are added unchanged, not converted.
+                    // Other items inside a list are added unchanged.
                     result.Add(o);
                 }
             }
