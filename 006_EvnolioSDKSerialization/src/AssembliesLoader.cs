@@ -138,7 +138,7 @@ namespace Evnolio.SDK.Serialization
                     }
                     catch (Exception ex)
                     {
-                        log.Warn("Unable to load library {0}. See exception for more details.", assemblyName);
+                        log.Warn("Unable to load library {0}. See exception for more details.", item.FullName);
                         log.Warn(ex);
                     }
                 }

@@ -161,7 +161,7 @@ namespace Evnolio.SDK.Serialization
 
                         log.Debug("Deserializing using JsonConvers.");
                         var res2 = Newtonsoft.Json.JsonConvert.DeserializeObject(Json, type);
-                        DeserializeNestedObjects(res);
+                        DeserializeNestedObjects(res2);
                         log.Info("Deserialization finished. Type:{0}", res2.SafeGetTypeName());
                         return res2;
                     }
@@ -283,7 +283,8 @@ namespace Evnolio.SDK.Serialization
                                 str.Append(", ");
                             }
 
-                            str.Append(string.Format("{0} : {1}", Serialize(key), Serialize((data as IDictionary)[key])));
+                            // A JSON name is a string, whatever the type of the key.
+                            str.Append(string.Format("{0} : {1}", Serialize(Convert.ToString(key, System.Globalization.CultureInfo.InvariantCulture)), Serialize((data as IDictionary)[key])));
                         }
 
 
@@ -439,9 +440,9 @@ namespace Evnolio.SDK.Serialization
             if (t == typeof(string))
             {
                 log.Info("Deserialization finished. Type:{0}", Json.SafeGetTypeName());
-                // For a string target the input is returned as is, without parsing, so a quoted
-                // JSON string keeps its quotes.
-                return Json;
+                // For a string target a JSON string is read without its quotes; any other input is
+                // returned as is, without parsing.
+                return Json != null && Json.TrimStart().StartsWith("\"") ? JsonConvert.DeserializeObject<string>(Json) : Json;
             }
 
             //Is Arrays
@@ -519,6 +520,12 @@ namespace Evnolio.SDK.Serialization
                     res2.SetValue(Deserialize(Json, t.GetElementType()), 0, 0);
                     log.Info("Deserialization finished. Type:Array[1][1], Value:{0}, ", res2.GetValue(0, 0));
                     return res2;
+                }
+
+                // A dictionary is no list: Json.NET fills it.
+                if (typeof(IDictionary).IsAssignableFrom(t))
+                {
+                    return JsonConvert.DeserializeObject(Json, t);
                 }
 
                 //Generic Collection.
