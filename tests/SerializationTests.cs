@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Numerics;
+using DataMemberAttribute = System.Runtime.Serialization.DataMemberAttribute;
+using System.Threading;
 using Evnolio.Serialization;
 using Evnolio.Serialization.Serializers;
 using Xunit;
@@ -29,6 +33,18 @@ namespace Evnolio.Tests
             {
                 UnitsSeen = Units["length"];
             }
+        }
+
+        [Flags]
+        public enum Layers : long { None = 0, Walls = 1, Roofs = 4 }
+
+        public class Plan
+        {
+            [DataMember] public string Label;
+            [JsonProperty("layers")] public Layers Layers;
+            [JsonProperty("sizes")] public IDictionary<string, double> Sizes;
+            [JsonProperty("height")] public double? Height;
+            [JsonProperty("area")] public double Area;
         }
 
         private static SerializationSettings UnitSettings()
@@ -70,6 +86,65 @@ namespace Evnolio.Tests
             Assert.Equal(new object[] { 1L, 2.5, null, true }, list);
             Assert.IsType<System.Numerics.BigInteger>(graph["big"]);
             Assert.Equal(new DateTimeOffset(2020, 1, 2, 3, 4, 5, TimeSpan.FromHours(1)), graph["when"]);
+        }
+
+        [Fact]
+        public void MembersReadByDataMemberDictionaryInterfaceFlagNamesAndBigNumbers()
+        {
+            var json = DataProcessor.StoreObject(new Plan { Label = "ground" });
+            Assert.StartsWith("{\"Label\":\"ground\"", json);
+
+            var graph = DataSerializer.Deserialize<object>(
+                "{\"Label\":\"first\",\"layers\":[\"Walls\",\"Roofs\"],\"sizes\":{\"a\":1.5},\"height\":3,\"area\":123456789012345678901234}");
+            var plan = DataProcessor.PopulateObject<Plan>(graph);
+
+            Assert.Equal("first", plan.Label);
+            Assert.Equal(Layers.Walls | Layers.Roofs, plan.Layers);
+            Assert.Equal(1.5, plan.Sizes["a"]);
+            Assert.Equal((double)BigInteger.Parse("123456789012345678901234"), plan.Area);
+            var withoutNullable = new SerializationSettings();
+            withoutNullable.CustomSerializers.RemoveAt(withoutNullable.CustomSerializers.Count - 1);
+            Assert.Equal(3.0, DataProcessor.PopulateObject<Plan>(graph, withoutNullable).Height);
+        }
+
+        [Fact]
+        public void IntegersConvertToBigIntegerAndAreWrittenInvariantly()
+        {
+            Assert.Equal(new BigInteger(5), DataProcessor.PopulateObject<BigInteger>(5));
+
+            var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            culture.NumberFormat.NegativeSign = "\u2212";
+            var previous = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = culture;
+            try
+            {
+                Assert.Equal("[-5,-2.5]", DataProcessor.StoreObject(new object[] { -5, -2.5 }));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = previous;
+            }
+        }
+
+        [Fact]
+        public void ArrayOfThreeDimensionsRoundTrips()
+        {
+            var cube = new[, ,] { { { 1, 2 }, { 3, 4 } }, { { 5, 6 }, { 7, 8 } } };
+
+            var json = DataProcessor.StoreObject(cube);
+
+            Assert.Equal("[[[1,2],[3,4]],[[5,6],[7,8]]]", json);
+            Assert.Equal(cube, DataProcessor.PopulateObject<int[, ,]>(DataSerializer.Deserialize<object>(json)));
+        }
+
+        [Fact]
+        public void UnitsOfANestedPathKeepTheDefaultForTheRest()
+        {
+            var units = new ObjectUnits("m") { ["part/length"] = "ft" };
+
+            Assert.Equal("m", units["part"]);
+            Assert.Equal("m", units.GetChildUnits("part")["width"]);
+            Assert.Equal("ft", units.GetChildUnits("part")["length"]);
         }
 
         [Fact]

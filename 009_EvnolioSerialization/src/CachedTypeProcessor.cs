@@ -149,8 +149,8 @@ namespace Evnolio.Serialization
         internal const string ExtMarker = " ext ";
 
         /// <summary>
-        /// Filled lazily and never evicted; access is not synchronized, so concurrent first use of
-        /// a type can race on this dictionary.
+        /// Filled lazily and never evicted; access is locked, so concurrent first use of a type
+        /// fills it once.
         /// </summary>
         private static Dictionary<TypeKey, Dictionary<string, ExtendedMemberInfo>> typeCache = new Dictionary<TypeKey, Dictionary<string, ExtendedMemberInfo>>();
 
@@ -159,12 +159,15 @@ namespace Evnolio.Serialization
             TypeKey key = new TypeKey(objectType, settings);
             // First call per type and settings pays for reflection; later calls return the same
             // map instance, so callers must not modify it.
-            if (!typeCache.ContainsKey(key))
+            lock (typeCache)
             {
-                typeCache[key] = generateTypeInfo(objectType, settings);
-            }
+                if (!typeCache.ContainsKey(key))
+                {
+                    typeCache[key] = generateTypeInfo(objectType, settings);
+                }
 
-            return typeCache[key];
+                return typeCache[key];
+            }
         }
 
         private static Dictionary<string, ExtendedMemberInfo> generateTypeInfo(Type objectType, SerializationSettings settings)
@@ -216,9 +219,10 @@ namespace Evnolio.Serialization
                 else
                 {
                     var prop = item.GetCustomAttributes(typeof(DataMemberAttribute), true).OfType<DataMemberAttribute>().FirstOrDefault();
+                    // A DataMember without a name goes by the member's own name.
                     if (prop != null)
                     {
-                        memberInfos[prop.Name] = new ExtendedMemberInfo(item);
+                        memberInfos[prop.Name ?? item.Name] = new ExtendedMemberInfo(item);
                     }
                     else
                     {

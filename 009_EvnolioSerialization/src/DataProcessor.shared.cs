@@ -72,7 +72,7 @@ namespace Evnolio.Serialization
 
 				if (onError != null)
 				{
-					var args = new SeriazationErrorArgs(t, null, typeof(string));
+					var args = new SeriazationErrorArgs(t, null, typeof(T));
 					onError.Invoke(data, args);
 
 					if (args.Handled)

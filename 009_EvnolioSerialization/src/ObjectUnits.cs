@@ -67,10 +67,12 @@ namespace Evnolio.Serialization
                     currentKey = fieldName.Substring(0, index);
                     remainedKey = fieldName.Substring(index + 1, fieldName.Length - index - 1);
                 }
+                // A child made for a deeper path starts from this node's default, so its other
+                // fields keep inheriting it.
                 if (units.ContainsKey(currentKey))
                     units[currentKey][remainedKey] = value;
                 else
-                    units[currentKey] = new ObjectUnits(remainedKey, value);
+                    units[currentKey] = new ObjectUnits(DefaultUnits) { [remainedKey] = value };
             }
         }
 

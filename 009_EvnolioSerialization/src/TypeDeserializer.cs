@@ -97,7 +97,7 @@ namespace Evnolio.Serialization
                     e);
                 if (onError != null)
                 {
-                    var args = new SeriazationErrorArgs(ex.Message, ex, value, typeof(string));
+                    var args = new SeriazationErrorArgs(ex.Message, ex, value, objectType);
                     onError(value, args);
                     if (args.Handled)
                     {
@@ -113,9 +113,10 @@ namespace Evnolio.Serialization
                 }
                 throw ex;
             }
-            // Dictionaries are tested before IEnumerable because every IDictionary is also
-            // IEnumerable.
-            if (typeof(IDictionary).IsAssignableFrom(objectType))
+            // Dictionaries, and members declared as IDictionary<K,V>, are tested before
+            // IEnumerable because every dictionary is also IEnumerable.
+            if (typeof(IDictionary).IsAssignableFrom(objectType)
+                || (objectType.IsInterface && objectType.IsGenericType && objectType.GetGenericTypeDefinition() == typeof(IDictionary<,>)))
                 return PopulateDictionary(value, objectType, localUnits, settings, onError, context);
             if (typeof(IEnumerable).IsAssignableFrom(objectType))
             {
@@ -154,9 +155,10 @@ namespace Evnolio.Serialization
             object obj;
             try
             {
-                // ChangeType covers numeric widening and narrowing and parsing from strings. An
-                // OverflowException, such as 300 into byte, is not caught here and propagates.
-                obj = Convert.ChangeType(value, objectType);
+                // ChangeType covers numeric widening and narrowing and parsing from strings, to the
+                // underlying type of a nullable target. An OverflowException, such as 300 into
+                // byte, is not caught here and propagates.
+                obj = Convert.ChangeType(value, Nullable.GetUnderlyingType(objectType) ?? objectType);
             }
             catch (InvalidCastException e)
             {

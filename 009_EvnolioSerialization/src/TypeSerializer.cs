@@ -105,11 +105,16 @@ namespace Evnolio.Serialization
 
         private static string SerializeArray(Array data, SerializationSettings settings, SerializationErrorHandler onError, object context)
         {
-            // Rank 1 arrays go through the plain collection path; only rank 2 becomes nested
-            // arrays, and any higher rank comes out as just "]".
+            // Rank 1 arrays go through the plain collection path; higher ranks become nested
+            // arrays, one level per dimension.
             if (data.Rank == 1)
             {
                 return SerializeCollection(data, settings, onError, context);
+            }
+
+            if (data.Rank > 2)
+            {
+                return SerializeArrayDimension(data, new int[data.Rank], 0, settings, onError, context);
             }
 
             StringBuilder returnValue = new StringBuilder();
@@ -142,6 +147,22 @@ namespace Evnolio.Serialization
 
             returnValue.Append("]");
             return returnValue.ToString();
+        }
+
+        private static string SerializeArrayDimension(Array data, int[] indices, int dimension, SerializationSettings settings, SerializationErrorHandler onError, object context)
+        {
+            if (dimension == data.Rank)
+            {
+                return SerializeValue(data.GetValue(indices), settings, onError, context);
+            }
+
+            var items = new List<string>();
+            for (indices[dimension] = data.GetLowerBound(dimension); indices[dimension] <= data.GetUpperBound(dimension); indices[dimension]++)
+            {
+                items.Add(SerializeArrayDimension(data, indices, dimension + 1, settings, onError, context));
+            }
+
+            return "[" + string.Join(",", items) + "]";
         }
 
         /// <summary>

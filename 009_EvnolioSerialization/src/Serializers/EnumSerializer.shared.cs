@@ -31,9 +31,9 @@ namespace Evnolio.Serialization.Serializers
 				var stringValues = (data as IEnumerable).OfType<string>();
 				// Array input combines the exactly matching names as flags, for example A=1 and
 				// C=4 give 5. Non-string items and unmatched names are ignored, and the result is
-				// an int.
-				var items = stringValues.Where(x => validItems.Contains(x)).Select(x => Enum.Parse(t, x));
-				return items.Aggregate(0, (current, el) => current | (int)el);
+				// a value of the enum.
+				var items = stringValues.Where(x => validItems.Contains(x)).Select(x => Convert.ToInt64(Enum.Parse(t, x)));
+				return Enum.ToObject(t, items.Aggregate(0L, (current, el) => current | el));
 			}
 
 			// Fallback for unmatched or unsupported data: the first declared name.

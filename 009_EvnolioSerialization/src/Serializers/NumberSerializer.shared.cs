@@ -21,15 +21,18 @@ namespace Evnolio.Serialization.Serializers
 				
 				if (t == typeof(decimal))
 					return (decimal)bigVal;
+
+				// BigInteger does not convert by ChangeType: floating targets take it as double,
+				// the others as decimal, which overflows when the value does not fit.
+				data = t == typeof(double) || t == typeof(float) ? (object)(double)bigVal : (decimal)bigVal;
 			}
 
 			if (t == typeof(ulong))
 				return Convert.ToUInt64(data);
 
-			// Only integer data of type long unboxes here; other boxed types throw an invalid
-			// cast.
+			// Any integer data widens through decimal, which holds every integer type.
 			if (t == typeof(BigInteger))
-				return new BigInteger((long)data);
+				return new BigInteger(Convert.ToDecimal(data));
 
 			// Covers the other integer and floating targets; values outside the target's range
 			// throw OverflowException.
@@ -52,8 +55,8 @@ namespace Evnolio.Serialization.Serializers
 			if (data is decimal)
 				return ((decimal)data).ToString(CultureInfo.InvariantCulture);
 
-			// Integers use the current culture's ToString.
-			return data.ToString(); 
+			// Integers are written in the invariant culture too.
+			return Convert.ToString(data, CultureInfo.InvariantCulture);
 		}
 
 		public override bool CanRead(object value, Type t)
