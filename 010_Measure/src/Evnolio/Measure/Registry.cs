@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
+using System.Runtime.ConstrainedExecution;
 using System.Runtime.InteropServices;
 
 
@@ -9,8 +10,9 @@ namespace Evnolio.Measure {
 	/// <summary>
 	/// Wraps one native registry handle. The handle is released only by the finalizer, so its
 	/// lifetime follows garbage collection, and every method below passes it to the native side.
+	/// The finalizer is critical, so it runs after those of converters collected with it.
 	/// </summary>
-	public class Registry {
+	public class Registry : CriticalFinalizerObject {
 
 		IntPtr handle;
 
@@ -20,6 +22,8 @@ namespace Evnolio.Measure {
 		/// </summary>
 		public class Converter {
 			IntPtr conv;
+			// The registry whose handle this converter borrows, kept reachable as long as it is.
+			internal Registry registry;
 
 
 			/// <summary>
@@ -354,11 +358,11 @@ namespace Evnolio.Measure {
 
 
 		/// <summary>
-		/// The returned Converter borrows this registry's handle, so it should not outlive the
-		/// Registry that created it.
+		/// The returned Converter borrows this registry's handle, so it keeps the Registry that
+		/// created it alive.
 		/// </summary>
 		public Converter GetConverterFor(Dictionary<string, int> from, Dictionary<string, int> to) {
-			return new Converter(handle, from, to);
+			return new Converter(handle, from, to) { registry = this };
 		}
 	}
 
