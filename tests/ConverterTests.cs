@@ -64,6 +64,18 @@ namespace Evnolio.Tests
         }
 
         [Fact]
+        public void SceneWithAGroupWithoutChildrenPlacesItsInstances()
+        {
+            const string identity = "[1,0,0,0,0,1,0,0,0,0,1,0,0,0,0,1]";
+            var scene = (IList<object>)Read("[{\"primitive\":\"group\",\"id\":\"g\",\"matrix\":" + identity + "}," +
+                "{\"primitive\":\"instance\",\"id\":\"i\",\"entity\":\"p\",\"matrix\":" + identity + "}," +
+                "{\"primitive\":\"point\",\"id\":\"p\",\"point\":[1,2,3]}]");
+
+            Assert.Empty((IList<object>)scene[0]);
+            Assert.Equal(P(1, 2, 3), scene[1]);
+        }
+
+        [Fact]
         public void SurfacesAndSolidsAreClaimedByTheirExactKind()
         {
             var p = new[] { new[] { P(0, 0, 0), P(0, 1, 1) }, new[] { P(1, 0, 0), P(1, 1, 0) } };

@@ -59,7 +59,15 @@ namespace Evnolio.Dynamo.Converters.DynamoConverters
 
         // ImportFromSAT reads from a file path, so the decoded bytes are written to a temporary
         // file first.
-        var geo = Geometry.ImportFromSAT(tempFileName);
+        Geometry[] geo;
+        try
+        {
+          geo = Geometry.ImportFromSAT(tempFileName);
+        }
+        finally
+        {
+          File.Delete(tempFileName);
+        }
 
         double scale = 1;
         try
@@ -82,8 +90,6 @@ namespace Evnolio.Dynamo.Converters.DynamoConverters
             geo[i] = geo[i].Scale(scale);
           }
         }
-
-        File.Delete(tempFileName);
 
         if (geo.Any())
         {

@@ -103,11 +103,12 @@ namespace Evnolio.Dynamo.Converters.DynamoConverters
         {
             get
             {
-                // A null Weights gives an empty jagged array rather than null, so EvnolioObject
-                // always passes an array to ByControlPointsWeightsKnots.
+                // A null Weights means a non-rational surface: every control point weighs 1, in the
+                // same U-major grid, so EvnolioObject always passes matching weights to
+                // ByControlPointsWeightsKnots.
                 if (Weights == null)
                 {
-                    return new double[0][];
+                    return ControlPoints[0].Select(u => Enumerable.Repeat(1.0, ControlPoints.Count).ToArray()).ToArray();
                 }
                 
                 // Overwrites the weights cached by Points with the same values in the same U-major

@@ -76,6 +76,8 @@ namespace Evnolio.Dynamo.Converters.Primitives
                 try
                 {
                     this.Content = project.ConvertBrep(this.Content, this.Format, supportedFormat);
+                    // The content is SAT now, so a second call does not convert it again.
+                    this.Format = supportedFormat;
                 }
                 catch (Exception e)
                 {
@@ -93,8 +95,15 @@ namespace Evnolio.Dynamo.Converters.Primitives
             byte[] satBytes = Convert.FromBase64String(this.Content);
             File.WriteAllBytes(filePath, satBytes);
 
-            var result = Geometry.ImportFromSAT(filePath);
-            File.Delete(filePath);
+            Geometry[] result;
+            try
+            {
+                result = Geometry.ImportFromSAT(filePath);
+            }
+            finally
+            {
+                File.Delete(filePath);
+            }
 
             // Undoes the export scaling: the factor times this scale gives 1000, and scales within
             // 0.0001 of 1 are skipped.
@@ -106,8 +115,8 @@ namespace Evnolio.Dynamo.Converters.Primitives
                     result[i] = result[i].Scale(scale);
             }
 
-            // An import with no geometry yields null rather than failing in First below.
-            if (!result.Any())
+            // An import with no topology yields null rather than failing in First below.
+            if (!result.OfType<Topology>().Any())
                 return null;
 
             // Several surfaces are joined into one polysurface and several solids are united;

@@ -30,8 +30,9 @@ namespace Evnolio.Dynamo.Converters.SceneElements {
         }
 
         public bool IsTopLevel(Object[] data) {
-            // Top level when no group in the data lists this id among its children.
-            return !data.OfType<EvnolioGroup>().Any(el => el.Children.Contains(Id));
+            // Top level when no group in the data lists this id among its children; a group
+            // without a children list lists none.
+            return !data.OfType<EvnolioGroup>().Any(el => el.Children != null && el.Children.Contains(Id));
         }
 
         public object GetEntryElements(Object[] data, CoordinateSystem parentMatrix = null) {
@@ -48,7 +49,7 @@ namespace Evnolio.Dynamo.Converters.SceneElements {
         }
 
         private bool IsParentFor(string elementId) {
-            return Children.Contains(elementId);
+            return Children != null && Children.Contains(elementId);
         }
         
         public object GetEvnolioObject(object context = null) {

@@ -30,8 +30,9 @@ namespace Evnolio.Dynamo.Converters.SceneElements {
         }
 
         public bool IsTopLevel(Object[] data) {
-            // Top level when no group in the data lists this instance as a child.
-            return !data.OfType<EvnolioGroup>().Any(el => el.Children.Contains(Id));
+            // Top level when no group in the data lists this instance as a child; a group without
+            // a children list lists none.
+            return !data.OfType<EvnolioGroup>().Any(el => el.Children != null && el.Children.Contains(Id));
         }
 
         public object GetEntryElements(Object[] data, CoordinateSystem parentMatrix = null) {
