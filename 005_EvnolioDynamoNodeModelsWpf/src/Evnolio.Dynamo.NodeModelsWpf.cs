@@ -43,7 +43,7 @@ namespace Evnolio.Dynamo.NodeModelsWpf
             this.model = model;
             model.CurrentMode = Mode.SelectCell;
             // Assigned with "=" rather than "+=", so this view replaces any earlier CellChanged
-            // handler, and Dispose does not detach it.
+            // handler; Dispose detaches it.
             model.CellChanged = Model_CellChanged;
             model.ProjectChanged += Model_ProjectChanged;
             model.PortDisconnected += ToEvnolioNodeModel_PortDisconnected;
@@ -80,6 +80,7 @@ namespace Evnolio.Dynamo.NodeModelsWpf
             model.ProjectChanged -= Model_ProjectChanged;
             model.PortDisconnected -= ToEvnolioNodeModel_PortDisconnected;
             model.FilterChanged -= Model_FilterChanged;
+            model.CellChanged -= Model_CellChanged;
 
             SDKHolder.Instance.LoggedIn -= LoggedIn;
             SDKHolder.Instance.LoggedOut -= LoggedOut;
@@ -351,14 +352,16 @@ namespace Evnolio.Dynamo.NodeModelsWpf
         /// </summary>
         private void CreateCellButton_Click(object sender, EventArgs e)
         {
-            CreateCellForm createForm = new CreateCellForm();
-
-            if(createForm.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+            // Disposed once answered.
+            using (CreateCellForm createForm = new CreateCellForm())
             {
-                return;
-            }
+                if(createForm.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                {
+                    return;
+                }
 
-            CreateNewCell(createForm.CellName, createForm.CellDescription);
+                CreateNewCell(createForm.CellName, createForm.CellDescription);
+            }
         }
 
         #endregion 

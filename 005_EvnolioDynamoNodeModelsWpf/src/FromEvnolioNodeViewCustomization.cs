@@ -23,8 +23,8 @@ namespace Evnolio.Dynamo.NodeModelsWpf
 {
     /// <summary>
     /// WPF view for FromEvnolioNodeModel: wires model, login and context-menu events to a cell search
-    /// combo box and a "+" button; Dispose undoes the model and login subscriptions but not the
-    /// CellChanged delegate or control handlers.
+    /// combo box and a "+" button; Dispose undoes the model and login subscriptions and this view's
+    /// CellChanged delegate, but not the control handlers.
     /// </summary>
     public class FromEvnolioNodeViewCustomization : INodeViewCustomization<FromEvnolioNodeModel>, IDisposable
     {
@@ -86,6 +86,7 @@ namespace Evnolio.Dynamo.NodeModelsWpf
             model.ProjectChanged -= Model_ProjectChanged;
             model.PortDisconnected -= FromEvnolioNodeModel_PortDisconnected;
             model.FilterChanged -= Model_FilterChanged;
+            model.CellChanged -= Model_CellChanged;
             SDKHolder.Instance.LoggedIn -= LoggedIn;
             SDKHolder.Instance.LoggedOut -= LoggedOut;
         }
@@ -344,13 +345,16 @@ namespace Evnolio.Dynamo.NodeModelsWpf
 
         private void CreateCellButton_Click(object sender, RoutedEventArgs e)
         {
-            var Form = new CreateCellForm();
             // The WinForms dialog is modal; anything other than OK cancels with no cell created.
-            if (Form.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+            // It is disposed once answered.
+            using (var Form = new CreateCellForm())
             {
-                return;
+                if (Form.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                {
+                    return;
+                }
+                CreateNewCell(Form.CellName, Form.CellDescription);
             }
-            CreateNewCell(Form.CellName, Form.CellDescription);
         }
 
         private void SelectionComboBox_LostFocus(object sender, RoutedEventArgs e)
