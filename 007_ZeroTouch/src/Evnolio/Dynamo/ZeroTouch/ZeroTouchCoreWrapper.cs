@@ -75,11 +75,11 @@ namespace Evnolio.Dynamo.ZeroTouch
                 return new List<CellWrapper>();
             try
             {
-                // The query is deferred, so the cells are enumerated again by each consumer of
-                // resultRows; an exception during that later enumeration is not caught here.
+                // The cells are read and sorted here, once, so a failure to read them is caught
+                // below and every consumer of resultRows gets the same list.
                 var resultRows = project.DataTable.Cells
                     .Select(c => new CellWrapper(project, c))
-                    .OrderByDescending(el => el.Cell.Metadata.Modify.GetDate());
+                    .OrderByDescending(el => el.Cell.Metadata.Modify.GetDate()).ToList();
                 SDKHolder.Instance.SetProjectCells(project, resultRows);
                 UpdateModelValue(nodeGuid, ModelProperty.Error, "");
                 return resultRows;           
@@ -263,6 +263,7 @@ namespace Evnolio.Dynamo.ZeroTouch
                             args.Handled = true; //Continue serialization. Otherwise muliple errors of this kind can be raised
                             args.Value = null; //It can set any value;
                             UpdateModelValue(nodeGuid, ModelProperty.Error, args.InnerException.InnerException.Message);
+                            resultSetValueString = args.InnerException.InnerException.Message;
                         }
                     };
                     // The document name is recorded before every upload so the client data sent
@@ -295,7 +296,7 @@ namespace Evnolio.Dynamo.ZeroTouch
                 }
 
                 // Any earlier error is always overwritten here; an empty string after a successful
-                // upload clears it.
+                // upload of supported values clears it.
                 UpdateModelValue(nodeGuid, ModelProperty.Error, resultSetValueString);
             }
             return new List<object>();
