@@ -26,12 +26,6 @@ namespace Evnolio.Serialization
             DefaultUnits = units;
         }
 
-        private ObjectUnits(string fieldName, string units)
-        {
-            // Used for child nodes: an empty remaining path sets this node's default.
-            this[fieldName] = units;
-        }
-
         public string this[string fieldName]
         {
             // A missing field falls back to this node's default, so units are inherited down the
@@ -67,12 +61,11 @@ namespace Evnolio.Serialization
                     currentKey = fieldName.Substring(0, index);
                     remainedKey = fieldName.Substring(index + 1, fieldName.Length - index - 1);
                 }
-                // A child made for a deeper path starts from this node's default, so its other
-                // fields keep inheriting it.
-                if (units.ContainsKey(currentKey))
-                    units[currentKey][remainedKey] = value;
-                else
-                    units[currentKey] = new ObjectUnits(DefaultUnits) { [remainedKey] = value };
+                // A missing child starts from this node's default, so its other fields keep
+                // inheriting it; an empty remaining path sets the child's own default.
+                if (!units.ContainsKey(currentKey))
+                    units[currentKey] = new ObjectUnits(DefaultUnits);
+                units[currentKey][remainedKey] = value;
             }
         }
 

@@ -59,8 +59,7 @@ namespace Evnolio.Dynamo.NodeModels.Deprecated
         {
             if (!(value is List<object> objects))
             {
-                if (value.GetType().GetInterfaces().Any(el =>
-                    el.IsGenericType && el.GetGenericTypeDefinition() == typeof(IConverter<>)))
+                if (IsConverter(value))
                 {
                     return ((dynamic) value).GetEvnolioObject();
                 }
@@ -71,8 +70,7 @@ namespace Evnolio.Dynamo.NodeModels.Deprecated
             var result = new List<object>();
             foreach (var o in objects)
             {
-                if (o is List<object> || (o != null && o.GetType().GetInterfaces().Any(el =>
-                    el.IsGenericType && el.GetGenericTypeDefinition() == typeof(IConverter<>))))
+                if (o is List<object> || (o != null && IsConverter(o)))
                 {
                     result.Add(SortOutObjects(o));
                 }
@@ -84,6 +82,12 @@ namespace Evnolio.Dynamo.NodeModels.Deprecated
             }
 
             return result;
+        }
+
+        static bool IsConverter(object value)
+        {
+            return value.GetType().GetInterfaces().Any(el =>
+                el.IsGenericType && el.GetGenericTypeDefinition() == typeof(IConverter<>));
         }
     }
 }
