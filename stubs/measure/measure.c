@@ -1,4 +1,4 @@
-/* Stand-in for the native units library `Evnolio.Measure.C.x64.dll` that 010_Measure
+/* Stand-in for the native units library `Evnolio.Measure.C.x64.dll` that Evnolio.Measure
  * (src/CMeasure.cs) calls by P/Invoke: cdecl exports, ANSI strings. Built with gcc for this
  * machine (see Makefile); it does real conversions on a small table of units of length, mass
  * and time.
