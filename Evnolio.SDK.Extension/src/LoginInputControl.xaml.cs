@@ -165,13 +165,13 @@ namespace Evnolio.SDK.Extension
         private void LoginTxtBox_LostFocus(object sender, RoutedEventArgs e)
         {
             // The only check is for "@": "a@" passes, while an empty box shows the warning.
-            invalidLoginLbl.Visibility = loginTxtBox.Text.Contains("@") ? System.Windows.Visibility.Hidden : System.Windows.Visibility.Visible;
+            invalidLoginLbl.Visibility = loginTxtBox.Text.Contains("@") ? Visibility.Hidden : Visibility.Visible;
         }
 
         private void LoginTxtBox_GotFocus(object sender, RoutedEventArgs e)
         {
             // Collapsed while typing, so the warning can reappear only on the next LostFocus.
-            this.invalidLoginLbl.Visibility = System.Windows.Visibility.Collapsed;
+            this.invalidLoginLbl.Visibility = Visibility.Collapsed;
         }
 
         private void ForgotPswUrl_Click(object sender, RoutedEventArgs e)

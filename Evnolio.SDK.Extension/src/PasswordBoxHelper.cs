@@ -34,7 +34,7 @@ namespace Evnolio.SDK.Extension
 
         private static void WatermarkChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
-            var pwdBox = obj as System.Windows.Controls.PasswordBox;
+            var pwdBox = obj as PasswordBox;
             if (pwdBox == null)
                 return;
 
@@ -56,21 +56,21 @@ namespace Evnolio.SDK.Extension
 
         private static void pwd_GotFocus(object sender, RoutedEventArgs e)
         {
-            var pwdBox = (System.Windows.Controls.PasswordBox)sender;
+            var pwdBox = (PasswordBox)sender;
             // Hidden on focus even when the box is empty.
             pwdBox.SetValue(ShowWatermarkProperty, false);
         }
 
         private static void pwd_LostFocus(object sender, RoutedEventArgs e)
         {
-            var pwdBox = sender as System.Windows.Controls.PasswordBox;
+            var pwdBox = sender as PasswordBox;
             if (pwdBox == null)
                 return;
 
             CheckShowWatermark(pwdBox);
         }
 
-        private static void CheckShowWatermark(System.Windows.Controls.PasswordBox pwdBox)
+        private static void CheckShowWatermark(PasswordBox pwdBox)
         {
             // True only for an empty password; whitespace counts as content.
             pwdBox.SetValue(ShowWatermarkProperty, pwdBox.Password == string.Empty);
@@ -78,7 +78,7 @@ namespace Evnolio.SDK.Extension
 
         private static void pwd_PasswordChanged(object sender, RoutedEventArgs e)
         {
-            var pwdBox = sender as System.Windows.Controls.PasswordBox;
+            var pwdBox = sender as PasswordBox;
             if (pwdBox == null)
                 return;
 
@@ -87,7 +87,7 @@ namespace Evnolio.SDK.Extension
 
         private static void pwd_Unloaded(object sender, RoutedEventArgs e)
         {
-            var pwdBox = sender as System.Windows.Controls.PasswordBox;
+            var pwdBox = sender as PasswordBox;
             if (pwdBox == null)
                 return;
 
@@ -98,7 +98,7 @@ namespace Evnolio.SDK.Extension
 
         private static void pwd_Loaded(object sender, RoutedEventArgs e)
         {
-            var pwdBox = (System.Windows.Controls.PasswordBox)sender;
+            var pwdBox = (PasswordBox)sender;
             pwdBox.PasswordChanged -= pwd_PasswordChanged;
             pwdBox.PasswordChanged += pwd_PasswordChanged;
         }

@@ -13,7 +13,7 @@ namespace Evnolio.SDK
         /// Returns the signed-in user without showing anything. Otherwise it shows a modal dialog
         /// and returns null unless a login succeeded before the dialog closed.
         /// </summary>
-        public static Evnolio.SDK.Types.User ShowLoginDialog(this IEvnolioSDK sdk)
+        public static User ShowLoginDialog(this IEvnolioSDK sdk)
         {
             if (sdk.CurrentUser != null)
             {
