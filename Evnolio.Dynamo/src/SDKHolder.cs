@@ -21,8 +21,8 @@ namespace Evnolio.Dynamo
     {
         // Application specific variables
         private const string clientId = "YOUR_CLIENT_ID";
-        private const string сlientDataProgramVersion = "HostProgramVersion";
-        private const string сlientDataMainFile = "HostProgramMainFile";
+        private const string clientDataProgramVersion = "HostProgramVersion";
+        private const string clientDataMainFile = "HostProgramMainFile";
 
         private const string hostName = "dynamo";
         private const string supportedBrepFormat = "sat";
@@ -256,8 +256,8 @@ namespace Evnolio.Dynamo
             }
 
             var appData = new Dictionary<string, string>();
-            appData[сlientDataProgramVersion] = uniqueRhinoVersion;
-            appData[сlientDataMainFile] = hostName;
+            appData[clientDataProgramVersion] = uniqueRhinoVersion;
+            appData[clientDataMainFile] = hostName;
 
             evnolioSDK = new EvnolioSDK(clientId, "2.1.26.702", appData);
 
