@@ -66,7 +66,7 @@ namespace Evnolio.Dynamo
         private List<Project> projects = new List<Project>();
         private IEnumerable<Type> converterTypes = Converters.Utils.ConverterTypes;
         // The types that the converters write: those of their IConverter<T>.
-        private IList<Type> customConverterAttributes = Converters.Utils.ConverterTypes.SelectMany(t => t.GetInterfaces())
+        private IList<Type> convertibleTypes = Converters.Utils.ConverterTypes.SelectMany(t => t.GetInterfaces())
             .Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(Evnolio.Serialization.IConverter<>))
             .Select(i => i.GetGenericArguments()[0]).ToList();
 
@@ -213,14 +213,14 @@ namespace Evnolio.Dynamo
 
             if (value == null || value.GetType().IsPrimitive) return false;
 
-            // Any non-primitive type not in customConverterAttributes counts as unsupported.
-            return !customConverterAttributes.Contains(value.GetType());
+            // Any non-primitive type not in convertibleTypes counts as unsupported.
+            return !convertibleTypes.Contains(value.GetType());
         }
 
         private void InitializeSDK()
         {
 
-            string uniqueRhinoVersion = String.Empty;
+            string uniqueHostVersion = String.Empty;
             try
             {
                 var dynamoProc = Process.GetCurrentProcess().MainModule;
@@ -234,29 +234,29 @@ namespace Evnolio.Dynamo
                 // ";dynamo:" + the DynamoCore version.
                 if (processName.Contains("DynamoSandbox"))
                 {
-                    uniqueRhinoVersion += "DynamoSandbox:";
+                    uniqueHostVersion += "DynamoSandbox:";
                 }
                 else if(processName.Contains("DynamoStudio"))
                 {
-                    uniqueRhinoVersion += "DynamoStudio:";
+                    uniqueHostVersion += "DynamoStudio:";
                 }
                 else if(processName.Contains("Revit"))
                 {
-                    uniqueRhinoVersion += "Revit:";
+                    uniqueHostVersion += "Revit:";
                 }          
 
-                uniqueRhinoVersion += String.Format("{0};{1}:{2}", programVersion, hostName, currentDynamoCore.GetName().Version.ToString());
+                uniqueHostVersion += String.Format("{0};{1}:{2}", programVersion, hostName, currentDynamoCore.GetName().Version.ToString());
             }
             catch (Exception ex)
             {
                 // On any failure the SDK is told an empty host version instead of a partial
                 // string.
-                uniqueRhinoVersion = String.Empty;
+                uniqueHostVersion = String.Empty;
                 Logger.Error("Unable to get Dynamo version", ex);
             }
 
             var appData = new Dictionary<string, string>();
-            appData[clientDataProgramVersion] = uniqueRhinoVersion;
+            appData[clientDataProgramVersion] = uniqueHostVersion;
             appData[clientDataMainFile] = hostName;
 
             evnolioSDK = new EvnolioSDK(clientId, "2.1.26.702", appData);
