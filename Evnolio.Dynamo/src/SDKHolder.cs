@@ -190,7 +190,7 @@ namespace Evnolio.Dynamo
 
            // The prompt shows only when the service's latest version is newer than the version
            // this build reports to the SDK.
-           if (currentVersions.Versions[hostName].Latest.CompareTo(System.Version.Parse("2.1.26.702")) > 0)
+           if (currentVersions.Versions[hostName].Latest.CompareTo(Version.Parse(Constants.ASSEMBLY_VERSION)) > 0)
            {
                EvnolioSDK.ShowUpdatePrompt(IntPtr.Zero);
            }
@@ -259,7 +259,7 @@ namespace Evnolio.Dynamo
             appData[clientDataProgramVersion] = uniqueHostVersion;
             appData[clientDataMainFile] = hostName;
 
-            evnolioSDK = new EvnolioSDK(clientId, "2.1.26.702", appData);
+            evnolioSDK = new EvnolioSDK(clientId, Constants.ASSEMBLY_VERSION, appData);
 
             evnolioSDK.EvnolioHeaders[evnolioPluginHost] = hostName;
             evnolioSDK.OnUserLogin += EvnolioSDK_OnUserLogin;
