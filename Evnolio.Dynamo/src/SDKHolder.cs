@@ -265,7 +265,7 @@ namespace Evnolio.Dynamo
             evnolioSDK.OnUserLogin += EvnolioSDK_OnUserLogin;
         }
 
-        private void EvnolioSDK_OnUserLogin(Evnolio.SDK.Types.User user)
+        private void EvnolioSDK_OnUserLogin(User user)
         {
             if (LoggedIn != null)
             {

@@ -25,8 +25,7 @@ namespace Evnolio.Dynamo
         public override bool CanWrite(object value)
         {
             // value is dereferenced here, so a null value throws.
-            var canWrite = value is DesignScriptEntity || value.GetType().IsPrimitive;
-            return canWrite;
+            return value is DesignScriptEntity || value.GetType().IsPrimitive;
         }
 
         public override string Serialize(object data, SerializationSettings settings, SerializationErrorHandler onError, object context = null)
