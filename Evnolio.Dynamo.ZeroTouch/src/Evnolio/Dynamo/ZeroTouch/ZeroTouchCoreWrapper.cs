@@ -23,7 +23,7 @@ namespace Evnolio.Dynamo.ZeroTouch
         /// </summary>
         private static readonly Logger.ILogger Logger = Evnolio.Logger.LogHelper.GetLogger(Resources.DyLog);
 
-        private const string сlientDataMainFile = "HostProgramMainFile";
+        private const string clientDataMainFile = "HostProgramMainFile";
 
         /// <summary>
         /// Both dictionaries are keyed by node GUID; nodes register their delegates here, and an
@@ -347,7 +347,7 @@ namespace Evnolio.Dynamo.ZeroTouch
         {
             var docName = GetCurrentWorkspaceName();
             if (!string.IsNullOrEmpty(docName))
-                SDKHolder.Instance.EvnolioSDK.AdditionalClientData[сlientDataMainFile] = docName;
+                SDKHolder.Instance.EvnolioSDK.AdditionalClientData[clientDataMainFile] = docName;
         }
         
         private static void UpdateModelValue(string nodeGuid, ModelProperty propertyName, string value)
