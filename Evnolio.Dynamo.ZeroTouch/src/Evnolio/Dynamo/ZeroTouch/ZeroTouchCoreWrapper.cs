@@ -131,8 +131,8 @@ namespace Evnolio.Dynamo.ZeroTouch
             // The chosen cell is looked up only after HostName has been set from the first cell,
             // so HostName is reported even when currentCellId matches nothing; an unknown or null
             // cell id yields an empty list with no error set.
-            var cellWrappeCurr = cellsWrapper.FirstOrDefault(c => c.Cell.CellId ==  currentCellId);
-            if (cellWrappeCurr == null || strMode == null)
+            var currentCellWrapper = cellsWrapper.FirstOrDefault(c => c.Cell.CellId ==  currentCellId);
+            if (currentCellWrapper == null || strMode == null)
             {
                 return new List<object>();
             }
@@ -154,7 +154,7 @@ namespace Evnolio.Dynamo.ZeroTouch
                     // Content is fetched from the cloud only in Push mode or when this node has a
                     // pending pull request; otherwise the cached JSON is reused so graph reruns do
                     // not hit the network.
-                    var dataCell = cellWrappeCurr.Project.DataTable.GetCell(cellWrappeCurr.Cell.CellId, true, true);
+                    var dataCell = currentCellWrapper.Project.DataTable.GetCell(currentCellWrapper.Cell.CellId, true, true);
                     using (var stream = dataCell.Value.Stream)
                         json = stream.GetStringFromStream();
                 }
@@ -183,7 +183,7 @@ namespace Evnolio.Dynamo.ZeroTouch
                 // Deserialization errors are absorbed by OnDeserializationError, which substitutes
                 // the raw JSON for the failing value, so partial data still reaches the graph
                 // instead of failing the whole result.
-                var result = SerializationUtil.Deserialize(json, OnDeserializationError, cellWrappeCurr.Project);
+                var result = SerializationUtil.Deserialize(json, OnDeserializationError, currentCellWrapper.Project);
                 if (result == null)
                     return new List<object>();
                 UpdateModelValue(nodeGuid, ModelProperty.Error, "");
@@ -231,8 +231,8 @@ namespace Evnolio.Dynamo.ZeroTouch
             }
             UpdateModelValue(nodeGuid, ModelProperty.HostName, cell.Project.Id);
 
-            var cellWrappeCurr = cellsWrapper.FirstOrDefault(c => c.Cell.CellId == currentCellId);
-            if (cellWrappeCurr == null)
+            var currentCellWrapper = cellsWrapper.FirstOrDefault(c => c.Cell.CellId == currentCellId);
+            if (currentCellWrapper == null)
             {
                 return new List<object>();
             }
@@ -282,7 +282,7 @@ namespace Evnolio.Dynamo.ZeroTouch
 
                     // upload jsonString to Evnolio cloud
                     if (stream != null)
-                        cellWrappeCurr.Project.DataTable.SetCell(currentCellId, stream);
+                        currentCellWrapper.Project.DataTable.SetCell(currentCellId, stream);
                 }
                 catch (ForbiddenException e)
                 {
