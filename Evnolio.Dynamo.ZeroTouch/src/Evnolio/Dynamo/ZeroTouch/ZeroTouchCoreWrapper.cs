@@ -357,8 +357,7 @@ namespace Evnolio.Dynamo.ZeroTouch
             if (!UpdateModelValueDictionary.Keys.Contains(nodeGuid))
                 return;
 
-            Action<ModelProperty, string> action = UpdateModelValueDictionary[nodeGuid];
-            action(propertyName, value);
+            UpdateModelValueDictionary[nodeGuid](propertyName, value);
         }
 
         private static T GetModelValue<T>(string nodeId, ModelProperty property)
@@ -367,10 +366,9 @@ namespace Evnolio.Dynamo.ZeroTouch
             {
                 if (GetModelValueDictionary.Keys.Contains(nodeId))
                 {
-                    Func<ModelProperty, object> action = GetModelValueDictionary[nodeId];
                     // A value that cannot be cast to T is logged and treated as default(T) instead
                     // of stopping the run.
-                    return (T)action(property);
+                    return (T)GetModelValueDictionary[nodeId](property);
                 }
             }
             catch (Exception e)
