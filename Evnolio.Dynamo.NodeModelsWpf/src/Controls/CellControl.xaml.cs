@@ -13,7 +13,7 @@ namespace Evnolio.Dynamo.NodeModelsWpf.Controls
         {
             get
             {
-                return (CellInfo)cellInfo;
+                return cellInfo;
             }
         }
 
