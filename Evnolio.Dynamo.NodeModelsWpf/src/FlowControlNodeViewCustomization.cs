@@ -122,9 +122,9 @@ namespace Evnolio.Dynamo.NodeModelsWpf
         /// <summary>
         /// Create TreeViewItem for a mode
         /// </summary>
-        /// <param name="name">The mode shown by the item</param>
+        /// <param name="mode">The mode shown by the item</param>
         /// <param name="rButton">The radio button that selects the mode</param>
-        private TreeViewItem CreateTreeViewItem(Mode name, RadioButton rButton)
+        private TreeViewItem CreateTreeViewItem(Mode mode, RadioButton rButton)
         {
             TreeViewItem evnolioViewItem = new TreeViewItem();
             evnolioViewItem.IsExpanded = true;
@@ -132,15 +132,15 @@ namespace Evnolio.Dynamo.NodeModelsWpf
             StackPanel treeItemPanel = new StackPanel();
             treeItemPanel.Orientation = System.Windows.Controls.Orientation.Horizontal;
 
-            Label classNameLabel = new Label();
-            // Several Mode names share each value, so the label names the mode itself, not name.ToString().
-            classNameLabel.Content = name == Mode.OnlyOnceOnCreation ? nameof(Mode.OnlyOnceOnCreation) : nameof(Mode.AlwaysUpToDate);
+            Label modeNameLabel = new Label();
+            // Several Mode names share each value, so the label names the mode itself, not mode.ToString().
+            modeNameLabel.Content = mode == Mode.OnlyOnceOnCreation ? nameof(Mode.OnlyOnceOnCreation) : nameof(Mode.AlwaysUpToDate);
 
             // Both buttons share one handler, which works out the mode from the sender.
             rButton.Checked += SelectItemsGroup;
 
             treeItemPanel.Children.Add(rButton);
-            treeItemPanel.Children.Add(classNameLabel);
+            treeItemPanel.Children.Add(modeNameLabel);
             evnolioViewItem.Header = treeItemPanel;
 
             return evnolioViewItem;

@@ -235,9 +235,9 @@ namespace Evnolio.Dynamo.NodeModelsWpf
                 IsEnabled = false,
                 Content = "+"
             };
-            var grid = new StackPanel { Orientation = Orientation.Horizontal };
-            grid.Children.Add(selectionComboBox);
-            grid.Children.Add(createCellButton);
+            var panel = new StackPanel { Orientation = Orientation.Horizontal };
+            panel.Children.Add(selectionComboBox);
+            panel.Children.Add(createCellButton);
 
             // ApplyTemplate builds the template now so PART_EditableTextBox exists; without it
             // FindName returns null and typing would not filter.
@@ -253,7 +253,7 @@ namespace Evnolio.Dynamo.NodeModelsWpf
             selectionComboBox.LostFocus += SelectionComboBox_LostFocus;
             selectionComboBox.DropDownOpened += SelectionComboBox_DropDownOpened;
             selectionComboBox.DropDownClosed += SelectionComboBox_DropDownClosed;
-            nodeView.inputGrid.Children.Add(grid);
+            nodeView.inputGrid.Children.Add(panel);
         }
 
         private void ClearComboBox()
