@@ -8,7 +8,7 @@ namespace Evnolio.SDK.Serialization
 	/// Writes a flags enum as an array of the member names it contains and reads such an array back
 	/// into the combined value.
 	/// </summary>
-	public class FlugEnumConverter : JsonConverter
+	public class FlagEnumConverter : JsonConverter
 	{
 		public override void WriteJson (JsonWriter writer, object value, JsonSerializer serializer)
 		{
