@@ -30,7 +30,7 @@ namespace Evnolio.SDK.Serialization
                 log.Trace("Deserializing Json: \"{0}\"", Json);
                 // Without a target type Json.NET returns JArray, JObject or a boxed primitive, and
                 // the branches below dispatch on which one comes back.
-                var res = Newtonsoft.Json.JsonConvert.DeserializeObject(Json);
+                var res = JsonConvert.DeserializeObject(Json);
 
                 if (res == null)
                 {
@@ -49,7 +49,7 @@ namespace Evnolio.SDK.Serialization
                         // Each item is written back to text and fed through this method again, so
                         // nested arrays and typed objects inside the array are resolved by the
                         // same rules.
-                        list.Add(Deserialize(Newtonsoft.Json.JsonConvert.SerializeObject(jToken)));
+                        list.Add(Deserialize(JsonConvert.SerializeObject(jToken)));
                     }
 
 
@@ -115,7 +115,7 @@ namespace Evnolio.SDK.Serialization
 
                             // The type was found but implements neither converter interface, so
                             // Json.NET deserializes straight into it.
-                            var res2 = Newtonsoft.Json.JsonConvert.DeserializeObject(Json, type);
+                            var res2 = JsonConvert.DeserializeObject(Json, type);
                             return res2;
                         }
                     }
@@ -160,7 +160,7 @@ namespace Evnolio.SDK.Serialization
                         }
 
                         log.Debug("Deserializing using JsonConvers.");
-                        var res2 = Newtonsoft.Json.JsonConvert.DeserializeObject(Json, type);
+                        var res2 = JsonConvert.DeserializeObject(Json, type);
                         DeserializeNestedObjects(res2);
                         log.Info("Deserialization finished. Type:{0}", res2.SafeGetTypeName());
                         return res2;
@@ -244,7 +244,7 @@ namespace Evnolio.SDK.Serialization
                             try
                             {
                                 //Take a chance and try to convert as Json string.
-                                Newtonsoft.Json.JsonConvert.DeserializeObject(str);
+                                JsonConvert.DeserializeObject(str);
                                 log.Info("Serialization finished. Json was sent to converter.");
                                 log.Trace("Json: {0}", str);
                                 return str;
@@ -252,13 +252,13 @@ namespace Evnolio.SDK.Serialization
                             catch (JsonReaderException)
                             {
                                 //Input is simple string. Not Json.
-                                var res = Newtonsoft.Json.JsonConvert.SerializeObject(data); //fix bsis with adding slashes for quotes
+                                var res = JsonConvert.SerializeObject(data); //fix bsis with adding slashes for quotes
                                 log.Info("Serialization finished. Json: {0}", res);
                                 return res;
                             }
                         }
 
-                        var res1 = Newtonsoft.Json.JsonConvert.SerializeObject(data);
+                        var res1 = JsonConvert.SerializeObject(data);
                         log.Info("Serialization finished. Json string is created");
                         log.Trace("Json: {0}", res1);
                         return res1;
@@ -448,7 +448,7 @@ namespace Evnolio.SDK.Serialization
             //Is Arrays
             if (typeof(IEnumerable).IsAssignableFrom(t))
             {
-                var obj = Newtonsoft.Json.JsonConvert.DeserializeObject(Json);
+                var obj = JsonConvert.DeserializeObject(Json);
 
                 if (t.IsArray)
                 {
@@ -465,7 +465,7 @@ namespace Evnolio.SDK.Serialization
 
                             for (int i = 0; i < arr.Count; i++)
                             {
-                                res.SetValue(Deserialize(Newtonsoft.Json.JsonConvert.SerializeObject(arr[i]), t.GetElementType()), i);
+                                res.SetValue(Deserialize(JsonConvert.SerializeObject(arr[i]), t.GetElementType()), i);
                             }
                             log.Info("Deserialization finished. Type:Array[{0}], Count:{0}, ", res.Length);
 
@@ -493,13 +493,13 @@ namespace Evnolio.SDK.Serialization
                                 //two or more elements
                                 for (int j = 0; j < (arr[i] as JArray).Count; j++)
                                 {
-                                    res2d.SetValue(Deserialize(Newtonsoft.Json.JsonConvert.SerializeObject(arr[i][j]), t.GetElementType()), i, j);
+                                    res2d.SetValue(Deserialize(JsonConvert.SerializeObject(arr[i][j]), t.GetElementType()), i, j);
                                 }
                             }
                             else
                             {
                                 //single used for 1xn arrays first element 
-                                res2d.SetValue(Deserialize(Newtonsoft.Json.JsonConvert.SerializeObject(arr[i]), t.GetElementType()), i, 0);
+                                res2d.SetValue(Deserialize(JsonConvert.SerializeObject(arr[i]), t.GetElementType()), i, 0);
                             }
                         }
                         log.Info("Deserialization finished. Type:Array[{0},{1}], Count:{0}:{1}, ", res2d.Length, s);
@@ -551,7 +551,7 @@ namespace Evnolio.SDK.Serialization
 
                     foreach (var jToken in obj as JArray)
                     {
-                        res3.Add(Deserialize(Newtonsoft.Json.JsonConvert.SerializeObject(jToken), t.GetGenericArguments()[0]));
+                        res3.Add(Deserialize(JsonConvert.SerializeObject(jToken), t.GetGenericArguments()[0]));
                     }
                     log.Info("Deserialization finished. Type:{0}<{1}>, Count:{2}, ", res3.SafeGetTypeName(), res3.GetType().GetGenericArguments()[0].Name, res3.Count);
                 }
@@ -591,7 +591,7 @@ namespace Evnolio.SDK.Serialization
                     {
                         log.Debug("Deserializing using IEvnolioConverter class...");
                         var converter = Activator.CreateInstance(type) as IEvnolioConverter;
-                        converter.SerializationObject = Newtonsoft.Json.JsonConvert.DeserializeObject(Json);
+                        converter.SerializationObject = JsonConvert.DeserializeObject(Json);
                         var d = converter.EvnolioObject;
                         DeserializeNestedObjects(d);
                         log.Info("Deserialization finished. Type:{0}", d.SafeGetTypeName());
