@@ -115,8 +115,7 @@ namespace Evnolio.SDK.Serialization
 
                             // The type was found but implements neither converter interface, so
                             // Json.NET deserializes straight into it.
-                            var res2 = JsonConvert.DeserializeObject(Json, type);
-                            return res2;
+                            return JsonConvert.DeserializeObject(Json, type);
                         }
                     }
                     else
