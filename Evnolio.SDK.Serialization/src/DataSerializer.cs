@@ -628,9 +628,9 @@ namespace Evnolio.SDK.Serialization
                     log.Info("Json contains Dictionaly. Deserializing Json as Dictionary...", t.Name);
                     // A leftover JObject becomes a Dictionary<string, object> instead of an
                     // instance of t.
-                    var json = (res2 as JObject).ToObject<Dictionary<string, object>>();
-                    log.Info("Deserialization finished. Type:Dictionaty<{0},{1}>, Count:{2}, ", json.GetType().GetGenericArguments()[0], json.GetType().GetGenericArguments()[1], json.Count);
-                    return json;
+                    var dictionary = (res2 as JObject).ToObject<Dictionary<string, object>>();
+                    log.Info("Deserialization finished. Type:Dictionaty<{0},{1}>, Count:{2}, ", dictionary.GetType().GetGenericArguments()[0], dictionary.GetType().GetGenericArguments()[1], dictionary.Count);
+                    return dictionary;
                 }
                 //Json contains single value
                 DeserializeNestedObjects(res2);
@@ -667,12 +667,12 @@ namespace Evnolio.SDK.Serialization
                 }
             }
 
-            foreach (var fieldInfo in data.GetType().GetProperties())
+            foreach (var propertyInfo in data.GetType().GetProperties())
             {
-                var v = fieldInfo.GetValue(data, null);
+                var v = propertyInfo.GetValue(data, null);
                 if (v is JObject || v is JArray)
                 {
-                    fieldInfo.SetValue(data, JsonConvert.SerializeObject(v), null);
+                    propertyInfo.SetValue(data, JsonConvert.SerializeObject(v), null);
                 }
             }
         }
