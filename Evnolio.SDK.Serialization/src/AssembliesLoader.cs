@@ -32,14 +32,14 @@ namespace Evnolio.SDK.Serialization
             return null;
         }
 
-        public static Type GetConverterType(Type GHtype)
+        public static Type GetConverterType(Type objectType)
         {
             foreach (var item in GetConverters())
             {
                 var attributes = item.GetCustomAttributes(typeof(EvnolioTypeAttribute), true);
                 // Contains needs the exact type, so a derived type only matches when it is listed
                 // itself.
-                if ((attributes.Where(el => ((EvnolioTypeAttribute)el).ObjectTypes.Contains(GHtype))).Any())
+                if ((attributes.Where(el => ((EvnolioTypeAttribute)el).ObjectTypes.Contains(objectType))).Any())
                 {
                     return item;
                 }
