@@ -145,14 +145,14 @@ namespace Evnolio.Dynamo.NodeModels {
         public void UpdateModelValue(ModelProperty property, string value) {
             // Port 0 must be connected, because the CellId case reads its first connector
             // unconditionally.
-            if (!HasConnectedInput(0)) {
+            if (!HasConnectedInput(indexCellsPort)) {
                 return;
             }
             switch (property) {
                 case ModelProperty.CellId:
                     // A connected projects node overrides the value passed in, so its selected
                     // project always wins over the key id sent from the zero-touch side.
-                    var projectsNodeModel = InPorts[0].Connectors.First().Start.Owner as ProjectsNodeModel;
+                    var projectsNodeModel = InPorts[indexCellsPort].Connectors.First().Start.Owner as ProjectsNodeModel;
                     if (projectsNodeModel?.CurrentProject != null) {
                         value = projectsNodeModel.CurrentProject.Id;
                     }
@@ -339,7 +339,7 @@ namespace Evnolio.Dynamo.NodeModels {
                 DispatchOnUIThread(() => Warning(InvalidLoopMessage, true));
                 return false;
             }
-            if (!Utils.ValidateFilterInput(this, 3)) {
+            if (!Utils.ValidateFilterInput(this, indexFilterPort)) {
                 DispatchOnUIThread(() => Warning(Resources.InvalidFilterInput, true));
                 return false;
             }
@@ -351,8 +351,8 @@ namespace Evnolio.Dynamo.NodeModels {
             // that is also exporting to the same key. Import mode and an unconnected value port
             // never count as a cycle.
             if (CurrentMode == Mode.Import) return true;
-            if (!HasConnectedInput(2)) return true;
-            var fromEvnolioNodeModel = InPorts[2].Connectors.First().Start.Owner as FromEvnolioNodeModel;
+            if (!HasConnectedInput(indexValuePort)) return true;
+            var fromEvnolioNodeModel = InPorts[indexValuePort].Connectors.First().Start.Owner as FromEvnolioNodeModel;
             return fromEvnolioNodeModel == null
                    || fromEvnolioNodeModel.CurrentMode != Mode.Export
                    || fromEvnolioNodeModel.CurrentCellId != CurrentCellId;
@@ -366,8 +366,8 @@ namespace Evnolio.Dynamo.NodeModels {
         /// </summary>
         /// <returns></returns>
         private bool ValidateMode() {
-            if (!HasConnectedInput(1)) return true;
-            var activeNode = InPorts[1].Connectors.First().Start.Owner;
+            if (!HasConnectedInput(indexModePort)) return true;
+            var activeNode = InPorts[indexModePort].Connectors.First().Start.Owner;
             if (activeNode is FlowControlNodeModel)
                 return true;
             if (!(activeNode is CodeBlockNodeModel)
@@ -395,8 +395,8 @@ namespace Evnolio.Dynamo.NodeModels {
         /// </summary>
         /// <returns></returns>
         private bool ValidateCells() {
-            if (!HasConnectedInput(0)) return true;
-            var activeNode = InPorts[0].Connectors.First().Start.Owner;
+            if (!HasConnectedInput(indexCellsPort)) return true;
+            var activeNode = InPorts[indexCellsPort].Connectors.First().Start.Owner;
             if (activeNode is ProjectsNodeModel)
                 return true;
             if (!(activeNode is CodeBlockNodeModel)
