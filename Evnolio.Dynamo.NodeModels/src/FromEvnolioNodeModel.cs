@@ -409,11 +409,11 @@ namespace Evnolio.Dynamo.NodeModels
             if (DynamoView != null)
             {
                 // check and block toEvnolio downstream from fromEvnolio refreshing fromEvnolio causing double refresh
-                var containingNode = DynamoView.Model.CustomNodeManager.LoadedWorkspaces.FirstOrDefault(x => x.Nodes.Any(n => n.GUID.ToString() == nodeId));
-                if (containingNode != null)
+                var containingWorkspace = DynamoView.Model.CustomNodeManager.LoadedWorkspaces.FirstOrDefault(x => x.Nodes.Any(n => n.GUID.ToString() == nodeId));
+                if (containingWorkspace != null)
                 {
 
-                    var toSiblings = containingNode.Nodes.OfType<ToEvnolioNodeModel>();
+                    var toSiblings = containingWorkspace.Nodes.OfType<ToEvnolioNodeModel>();
                     foreach (var toEvnolio in toSiblings)
                     {
                         if (toEvnolio.CurrentCellId == CurrentCellId)

@@ -185,11 +185,11 @@ namespace Evnolio.Dynamo.NodeModels
                 MakeNodeConnection(startPort.Owner.GUID, startPort.Index,
                     fromEvnolio.GUID, port.Index);
             }
-            var outputPorts = node.OutPorts.First().Connectors;
-            while (outputPorts.Any())
+            var outputConnectors = node.OutPorts.First().Connectors;
+            while (outputConnectors.Any())
             {
-                var port = node.OutPorts.First().Connectors.First();
-                MakeNodeConnection(fromEvnolio.GUID, 0, port.End.Owner.GUID, port.End.Index);
+                var outputConnector = node.OutPorts.First().Connectors.First();
+                MakeNodeConnection(fromEvnolio.GUID, 0, outputConnector.End.Owner.GUID, outputConnector.End.Index);
             }
         }
 

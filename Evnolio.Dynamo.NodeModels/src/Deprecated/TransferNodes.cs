@@ -38,8 +38,8 @@ namespace Evnolio.Dynamo.NodeModels.Deprecated
             {
                 // Reads the first connector of the first port only; a source of any other node
                 // type leaves CellId empty.
-                EvnolioSelector variable = InPorts.First().Connectors.First().Start.Owner as EvnolioSelector;
-                if (variable != null) CellId = variable.CellId;
+                EvnolioSelector selector = InPorts.First().Connectors.First().Start.Owner as EvnolioSelector;
+                if (selector != null) CellId = selector.CellId;
             }
 
             return new[]
@@ -79,8 +79,8 @@ namespace Evnolio.Dynamo.NodeModels.Deprecated
             // EvnolioSelector and kept.
             if (HasConnectedInput(0) && string.IsNullOrEmpty(CellId))
             {
-                EvnolioSelector variable = InPorts.First().Connectors.First().Start.Owner as EvnolioSelector;
-                if(variable != null) CellId = variable.CellId;
+                EvnolioSelector selector = InPorts.First().Connectors.First().Start.Owner as EvnolioSelector;
+                if(selector != null) CellId = selector.CellId;
             }
 
             // Output is always an empty list; the restored Json is not passed downstream.
