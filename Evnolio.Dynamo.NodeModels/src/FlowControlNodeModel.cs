@@ -14,7 +14,7 @@ namespace Evnolio.Dynamo.NodeModels
     [NodeName("Flow Control")]
     [NodeCategory("Evnolio")]
     [AlsoKnownAs("Evnolio.Dynamo.NodeModels")]
-    [NodeDescription("FlowControl", typeof(Evnolio.Dynamo.NodeModels.Properties.Descriptions))]
+    [NodeDescription("FlowControl", typeof(Properties.Descriptions))]
     public class FlowControlNodeModel: NodeModel
     {
         public Mode CurrentMode { get; set; }

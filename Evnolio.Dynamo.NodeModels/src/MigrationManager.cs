@@ -100,12 +100,12 @@ namespace Evnolio.Dynamo.NodeModels
                 CurrentDynamoViewModel.Model.ExecuteCommand(
                     new global::Dynamo.Models.DynamoModel.MakeConnectionCommand(
                         inputGuid, inputIndex,
-                        global::Dynamo.Graph.Nodes.PortType.Output,
+                        PortType.Output,
                         global::Dynamo.Models.DynamoModel.MakeConnectionCommand.Mode.Begin));
                 CurrentDynamoViewModel.Model.ExecuteCommand(
                     new global::Dynamo.Models.DynamoModel.MakeConnectionCommand(
                         outputGuid, outputIndex,
-                        global::Dynamo.Graph.Nodes.PortType.Input,
+                        PortType.Input,
                         global::Dynamo.Models.DynamoModel.MakeConnectionCommand.Mode.End));
             });
         }

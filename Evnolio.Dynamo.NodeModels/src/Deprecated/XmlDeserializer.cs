@@ -35,7 +35,7 @@ namespace Evnolio.Dynamo.NodeModels.Deprecated
 
         static IEnumerable<object> DeserializeGeometry(string content)
         {
-            var data = System.Convert.FromBase64String(content);
+            var data = Convert.FromBase64String(content);
             var sm = new MemoryStream(data);
 
             // Converter types are supplied as extra known types so the XmlSerializer can read the
