@@ -268,8 +268,8 @@ namespace Evnolio.SDK.UI.Controls
             // This private ComboBox field holds the highlighted entry. It is reset by reflection
             // (on ComboBox, the only type a private field is found on) so a stale highlight from
             // the filtered list does not carry over, and nothing happens if the field does not exist.
-            var propertyInfo = typeof(ComboBox).GetField("_highlightedInfo", BindingFlags.NonPublic | BindingFlags.Instance);
-            if (propertyInfo != null) propertyInfo.SetValue(filteredComboBox, null);
+            var highlightedInfoField = typeof(ComboBox).GetField("_highlightedInfo", BindingFlags.NonPublic | BindingFlags.Instance);
+            if (highlightedInfoField != null) highlightedInfoField.SetValue(filteredComboBox, null);
          }
          catch (Exception ex)
          {

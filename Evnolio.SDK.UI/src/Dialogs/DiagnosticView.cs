@@ -50,14 +50,14 @@ namespace Evnolio.SDK.UI.Dialogs
             try
             {
                 // Captures the UI context so the background task can reach the button.
-                var currentThread = SynchronizationContext.Current;
+                var uiContext = SynchronizationContext.Current;
                 diagnosticsTask = Task.Run(() =>
                 {                   
                     if (diagnostics.RunDiagnostics(diagnosticsCancellation))
                     {
                         // Post does not wait for the UI thread, which may be waiting for this task
                         // in Window_Closing.
-                        currentThread.Post(delegate { SendReport.IsEnabled = true; }, null);
+                        uiContext.Post(delegate { SendReport.IsEnabled = true; }, null);
                     }                    
                 });
             }

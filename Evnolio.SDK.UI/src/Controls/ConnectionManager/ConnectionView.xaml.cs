@@ -234,11 +234,11 @@ namespace Evnolio.SDK.UI.Controls.ConnectionManager
                 var current = SelectionCmbBox.SelectedValue.ToString();
                 try
                 {
-                    var name = Utils.GetValueFromDescription<SelectionType>(current);
+                    var selectionType = Utils.GetValueFromDescription<SelectionType>(current);
                     var connectionView = DataContext as EvnolioConnectionViewModel;
                     if (connectionView != null)
                     {
-                        connectionView.SelectionType = name;
+                        connectionView.SelectionType = selectionType;
                         // Choosing KonstruktiveBeschreibung clears the layer choice in both the
                         // combo box and the view model.
                         if (connectionView.SelectionType == SelectionType.KonstruktiveBeschreibung && connectionView.SelectionType != null)
