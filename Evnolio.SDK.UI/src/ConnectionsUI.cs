@@ -150,9 +150,7 @@ namespace Evnolio.SDK.UI
         // Fires even when ConnectionViewModel is null, so the host also hears about a deselection.
         if (this.OnConnectionSelected != null && eventArgs.FireSelectionEvent)
         {
-          // Prepare parameter
-          var param = new ActiveConnectionSelectionChangedEventArgs(eventArgs.EvnolioConnection, eventArgs.IsDoubleClickSelection);
-          this.OnConnectionSelected(param);
+          this.OnConnectionSelected(new ActiveConnectionSelectionChangedEventArgs(eventArgs.EvnolioConnection, eventArgs.IsDoubleClickSelection));
         }
       }
     }

@@ -19,8 +19,7 @@ namespace Evnolio.SDK.UI.Dialogs
 
             var errorViewModels = errors.Select(item => new ErrorViewModel(item)).ToList();
 
-            var vm = new ErrorDialogViewModel(errorViewModels, isSendReceiveEnabled, direction);
-            DataContext = vm;
+            DataContext = new ErrorDialogViewModel(errorViewModels, isSendReceiveEnabled, direction);
         }
 
         /// <summary>

@@ -109,8 +109,7 @@ namespace Evnolio.SDK.UI.Dialogs
 
         private void BtnDiagnostics_Click(object sender, RoutedEventArgs e)
         {
-            var window = new DiagnosticView(sdk);
-            window.ShowDialog();
+            new DiagnosticView(sdk).ShowDialog();
         }
 
         private void ReleaseNotesClick(object sender, RoutedEventArgs e)

@@ -141,9 +141,8 @@ namespace Evnolio.SDK.UI.Controls.ConnectionManager
 
     private void ContentGrid_SizeChanged(object sender, SizeChangedEventArgs e)
     {
-      var newSize = e.NewSize.Height;
       // Below MinHeight the scroll limits keep their last values.
-      if (newSize < MinHeight)
+      if (e.NewSize.Height < MinHeight)
       {
         return;
       }

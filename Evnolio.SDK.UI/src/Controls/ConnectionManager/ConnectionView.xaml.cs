@@ -132,8 +132,7 @@ namespace Evnolio.SDK.UI.Controls.ConnectionManager
             if (current != null)
             {
                 // Toggles between only the two modes; any other mode value becomes Konstruktive.
-                var newMode = current.Mode == ConnectionMode.Konstruktive ? ConnectionMode.View : ConnectionMode.Konstruktive;
-                current.Mode = newMode;
+                current.Mode = current.Mode == ConnectionMode.Konstruktive ? ConnectionMode.View : ConnectionMode.Konstruktive;
             }
         }
 

@@ -310,8 +310,7 @@ namespace Evnolio.SDK.UI.Controls.ConnectionManager
 
         private void DataTableOnNotification(object sender, NotificationEventArgs notificationEventArgs)
         {
-            var ce = notificationEventArgs.Notification.CellEvent;
-            if (ce.Type == NotificationType.Add)
+            if (notificationEventArgs.Notification.CellEvent.Type == NotificationType.Add)
             {
                 var newCell = notificationEventArgs.Notification.CellInfo;
                 // Invoke only starts AddKeyToList and does not await the task it returns.
