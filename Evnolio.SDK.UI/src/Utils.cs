@@ -60,8 +60,6 @@ namespace Evnolio.SDK.UI
         {
             var uniqueName = name;
 
-            uniqueName = string.IsNullOrEmpty(uniqueName) ? name : uniqueName;
-
             var index = 0;
             // An empty or null name is returned as is, without checking the collection.
             while (!string.IsNullOrEmpty(uniqueName) && names.Contains(uniqueName))
