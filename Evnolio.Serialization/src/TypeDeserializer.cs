@@ -253,7 +253,7 @@ namespace Evnolio.Serialization
                 CachedTypeProcessor.ExtendedMemberInfo extendedMemberInfo;
                 // Only the " ext " property requires a public setter, unlike the regular
                 // properties above.
-                if (dictionaryObjectInfo.TryGetValue(" ext ", out extendedMemberInfo))
+                if (dictionaryObjectInfo.TryGetValue(CachedTypeProcessor.ExtMarker, out extendedMemberInfo))
                 {
                     PropertyInfo propertyInfo2 = extendedMemberInfo.Info as PropertyInfo;
                     if (propertyInfo2 != null && propertyInfo2.GetSetMethod() != null)
