@@ -255,16 +255,16 @@ namespace Evnolio.Serialization
                 // properties above.
                 if (dictionaryObjectInfo.TryGetValue(CachedTypeProcessor.ExtMarker, out extendedMemberInfo))
                 {
-                    PropertyInfo propertyInfo2 = extendedMemberInfo.Info as PropertyInfo;
-                    if (propertyInfo2 != null && propertyInfo2.GetSetMethod() != null)
+                    PropertyInfo extensionProperty = extendedMemberInfo.Info as PropertyInfo;
+                    if (extensionProperty != null && extensionProperty.GetSetMethod() != null)
                     {
-                        propertyInfo2.SetValue(obj, data.Where(el => !dictionaryObjectInfo.ContainsKey(el.Key)).ToDictionary(key => key.Key, key => key.Value), null);
+                        extensionProperty.SetValue(obj, data.Where(el => !dictionaryObjectInfo.ContainsKey(el.Key)).ToDictionary(key => key.Key, key => key.Value), null);
                     }
 
-                    FieldInfo fieldInfo2 = extendedMemberInfo.Info as FieldInfo;
-                    if (fieldInfo2 != null)
+                    FieldInfo extensionField = extendedMemberInfo.Info as FieldInfo;
+                    if (extensionField != null)
                     {
-                        fieldInfo2.SetValue(obj, data.Where(el => !dictionaryObjectInfo.ContainsKey(el.Key)).ToDictionary(key => key.Key, key => key.Value));
+                        extensionField.SetValue(obj, data.Where(el => !dictionaryObjectInfo.ContainsKey(el.Key)).ToDictionary(key => key.Key, key => key.Value));
                     }
                 }
             }
@@ -472,19 +472,19 @@ namespace Evnolio.Serialization
         {
             if (rank == 0)
                 return 0;
-            int num = 1;
+            int length = 1;
             if (data != null)
             {
                 if (rank == 1)
-                    num = data.Count;
+                    length = data.Count;
                 else if (data.OfType<IList>().Any<IList>())
                 {
-                    num = data.OfType<IList>().Max<IList>((el => GetLength(el, rank - 1)));
+                    length = data.OfType<IList>().Max<IList>((el => GetLength(el, rank - 1)));
                 }
                 else if (data.Count == 0 || data[0] == null)
-                    num = 0;
+                    length = 0;
             }
-            return num;
+            return length;
         }
     }
 }
