@@ -25,22 +25,22 @@ namespace Evnolio.Serialization
 			}
 			catch (Exception e)
 			{
-				var t = e as SerializationException;
-				if (t == null)
-					t = new SerializationException(e.Message, e);
+				var error = e as SerializationException;
+				if (error == null)
+					error = new SerializationException(e.Message, e);
 
 				if (onError != null)
 				{
 					// The expected type is given as string because the failed operation was
 					// producing text.
-					var args = new SeriazationErrorArgs(t, value, typeof(string));
+					var args = new SeriazationErrorArgs(error, value, typeof(string));
 					onError.Invoke(value, args);
 
 					if (args.Handled)
 						return string.Empty;
 				}
 
-				throw t;
+				throw error;
 			}
 		}
 
@@ -66,20 +66,20 @@ namespace Evnolio.Serialization
 			}
 			catch (Exception e)
 			{
-				var t = e as SerializationException;
-				if (t == null)
-					t = new SerializationException(e.Message, e);
+				var error = e as SerializationException;
+				if (error == null)
+					error = new SerializationException(e.Message, e);
 
 				if (onError != null)
 				{
-					var args = new SeriazationErrorArgs(t, null, typeof(T));
+					var args = new SeriazationErrorArgs(error, null, typeof(T));
 					onError.Invoke(data, args);
 
 					if (args.Handled)
 						return default(T);
 				}
 
-				throw t;
+				throw error;
 			}
 		}
 	}
