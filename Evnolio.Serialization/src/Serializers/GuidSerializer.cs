@@ -2,7 +2,7 @@ using System;
 
 namespace Evnolio.Serialization.Serializers
 {
-	class GuidSerialized : CustomSerializer
+	class GuidSerializer : CustomSerializer
 	{
 		public override object Deserialize(object data, Type t, ObjectUnits units, SerializationSettings settings, SerializationErrorHandler onError, object context)
 		{ return new Guid((string)data); }

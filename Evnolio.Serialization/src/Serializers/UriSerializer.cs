@@ -2,7 +2,7 @@ using System;
 
 namespace Evnolio.Serialization.Serializers
 {
-	class UriSerialized : CustomSerializer
+	class UriSerializer : CustomSerializer
 	{
 		public override object Deserialize(object data, Type t, ObjectUnits units, SerializationSettings settings, SerializationErrorHandler onError, object context)
 		{ return new Uri((string)data); }
