@@ -12,12 +12,8 @@ namespace Evnolio.Dynamo.Converters.Primitives.Wires
         [Evnolio.Serialization.JsonProperty("id", true)]
         public string Id { get; set; }
 
-        /// <summary>
-        /// The first letter of this name is not a Latin C, so code referring to it must use the
-        /// same identifier.
-        /// </summary>
         [Evnolio.Serialization.JsonProperty("curves", false)]
-        public Curve[] Сurves { get; private set; }
+        public Curve[] Curves { get; private set; }
 
         private const string primitive = "polycurve";
         [Evnolio.Serialization.JsonProperty("primitive", false)]
@@ -36,10 +32,10 @@ namespace Evnolio.Dynamo.Converters.Primitives.Wires
 
         public PolyCurve GetEvnolioObject(object context = null)
         {
-            var curve = PolyCurve.ByJoinedCurves(this.Сurves);
+            var curve = PolyCurve.ByJoinedCurves(this.Curves);
             // Member curves are disposed once joined, so a second call would work on disposed
             // curves.
-            this.Сurves.ForEach(c => c.Dispose());
+            this.Curves.ForEach(c => c.Dispose());
 
             if (!string.IsNullOrEmpty(this.Id))
                 curve.Tags.AddTag("evnolioId", this.Id);
@@ -48,7 +44,7 @@ namespace Evnolio.Dynamo.Converters.Primitives.Wires
         }
 
         public void SetEvnolioObject(PolyCurve polyCurve, object context = null) {
-            this.Сurves = polyCurve.Curves();
+            this.Curves = polyCurve.Curves();
         }
     }
 }
