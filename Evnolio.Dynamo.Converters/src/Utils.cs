@@ -217,7 +217,7 @@ namespace Evnolio.Dynamo.Converters
                 var v = entity as Vector;
                 if (v != null)
                 {
-                    return v.Transform(cs) as Vector;
+                    return v.Transform(cs);
                 }
 
                 return entity;
