@@ -207,11 +207,9 @@ namespace Evnolio.Dynamo.Converters
                 var m = entity as Mesh;
                 if (m != null)
                 {
-                    var verts = m.VertexPositions;
-                    var pts = verts.Select(el => el.Transform(cs) as Point).ToList();
-                    var msh = Mesh.ByPointsFaceIndices(pts, m.FaceIndices);
+                    var pts = m.VertexPositions.Select(el => el.Transform(cs) as Point).ToList();
 
-                    return msh;
+                    return Mesh.ByPointsFaceIndices(pts, m.FaceIndices);
                 }
 
                 var v = entity as Vector;
