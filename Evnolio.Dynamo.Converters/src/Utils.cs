@@ -77,7 +77,7 @@ namespace Evnolio.Dynamo.Converters
             if (string.IsNullOrEmpty(dnUnit) || string.IsNullOrEmpty(fromUnit) || dnUnit == fromUnit)
                 return value;
 
-            return Evnolio.SDK.Units.Convert(fromUnit, dnUnit, value);
+            return Units.Convert(fromUnit, dnUnit, value);
         }
 
         /// <summary>
@@ -256,7 +256,7 @@ namespace Evnolio.Dynamo.Converters
                 mpPoints = new List<double>() { arc.PointAtSegmentLength(arc.Length / 2.0).X, arc.PointAtSegmentLength(arc.Length / 2.0).Y, arc.PointAtSegmentLength(arc.Length / 2.0).Z };
 
             }
-            catch (System.MissingMethodException)
+            catch (MissingMethodException)
             {
                 // Fallback used when PointAtSegmentLength is missing from the loaded geometry
                 // library.
