@@ -10,7 +10,7 @@ using Xunit;
 namespace Evnolio.Tests
 {
     /// <summary>
-    /// What the key pickers' "+" button does (part 005, whose WPF views Mono cannot load): the "create key" dialog,
+    /// What the key pickers' "+" button does (Evnolio.Dynamo.NodeModelsWpf, whose WPF views Mono cannot load): the "create key" dialog,
     /// driven as a user drives it (under xvfb-run), then the key made from its answers as the button's handler makes it.
     /// </summary>
     [Collection("Store")]

@@ -1,4 +1,4 @@
-// Stand-in of the Evnolio SDK's unit conversion (Evnolio.SDK.Units): hands on to part 010's unit registry.
+// Stand-in of the Evnolio SDK's unit conversion (Evnolio.SDK.Units): hands on to Evnolio.Measure's unit registry.
 using System.Collections.Generic;
 using System.Linq;
 using Evnolio.Measure;
