@@ -13,11 +13,11 @@ namespace Evnolio.SDK.ConnectionManager
 
         public ConnectionsViewControl ConnectionsViewControl => connectionsViewCtrl;
 
-        public event ClientDataChangedEventHandler ConnectionDataChanged = (param0, param1) => { };
-        public event UpdateConnectionEventHandler ConnectionChanged = (param0, param1) => { };
-        public event SelectedConnectionChangedEventHandler ConnectionSelected = (param0, param1) => { };
-        public event RemoveConnectionEventHandler ConnectionDeleted = (param0, param1) => { };
-        public event CreateConnectionEventHandler CreateConnection = (param0, param1) => { };
+        public event ClientDataChangedEventHandler ConnectionDataChanged = (sender, e) => { };
+        public event UpdateConnectionEventHandler ConnectionChanged = (sender, e) => { };
+        public event SelectedConnectionChangedEventHandler ConnectionSelected = (sender, e) => { };
+        public event RemoveConnectionEventHandler ConnectionDeleted = (sender, e) => { };
+        public event CreateConnectionEventHandler CreateConnection = (sender, e) => { };
 
         internal ConnectionsUI(IEvnolioSDK sdk, ObservableCollectionEx<EvnolioConnection> connections)
         {
@@ -51,15 +51,15 @@ namespace Evnolio.SDK.ConnectionManager
             CreateConnection(this, new CreateConnectionEventArgs(e.Direction));
         }
 
-        void ManagerControl_UpdateData(object arg1, EvnolioConnection arg2)
+        void ManagerControl_UpdateData(object sender, EvnolioConnection connection)
         {
             if (ConnectionDataChanged != null)
             {
-                ConnectionDataChanged(this, new ClientDataChangedEventArgs(arg2, arg1));
+                ConnectionDataChanged(this, new ClientDataChangedEventArgs(connection, sender));
             }
         }
 
-        void ManagerControl_DeleteConnection(object arg1, RemoveConnectionEventArgs e)
+        void ManagerControl_DeleteConnection(object sender, RemoveConnectionEventArgs e)
         {
             if (!connections.Any(el => el.ProjectId == e.OldConnection.ProjectId))
             {
@@ -71,9 +71,9 @@ namespace Evnolio.SDK.ConnectionManager
                 ConnectionDeleted(this, new RemoveConnectionEventArgs(e.OldConnection));
         }
 
-        void ManagerControl_EditConnection(object arg1, UpdateConnectionEventArgs e)
+        void ManagerControl_EditConnection(object sender, UpdateConnectionEventArgs e)
         {
-            ConnectionChanged(arg1, e);
+            ConnectionChanged(sender, e);
         }
 
         void ManagerControl_SelectedConnectionChanged(object sender, SelectConnectionEventArgs e)

@@ -18,7 +18,7 @@ namespace Evnolio.SDK.ConnectionManager.UI
         /// Initialised to an empty delegate, so PropertyChanged is never null and the invocation
         /// list always has at least one entry.
         /// </summary>
-        public event PropertyChangedEventHandler PropertyChanged = (param0, param1) => { };
+        public event PropertyChangedEventHandler PropertyChanged = (sender, e) => { };
 
         public void OnPropertyChanged(string propertyName)
         {
