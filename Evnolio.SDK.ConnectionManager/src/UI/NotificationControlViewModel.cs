@@ -201,9 +201,9 @@ namespace Evnolio.SDK.ConnectionManager.UI
             notificationTimer.Start();
         }
 
-        private void ProgressChanged(object o, int i)
+        private void ProgressChanged(object o, int value)
         {
-            Progress = i;
+            Progress = value;
         }
 
         /// <summary>

@@ -45,11 +45,11 @@ namespace Evnolio.SDK.ConnectionManager.UI
                 Log.Debug("Update projects");
 
                 this.ClearCBox();
-                List<Types.Project> l = this.sdk.CurrentUser.UserProjects;
+                List<Types.Project> projects = this.sdk.CurrentUser.UserProjects;
                 // Sort projects
-                l.Sort((x, y) => y.UpdatedDate.CompareTo(x.UpdatedDate));
+                projects.Sort((x, y) => y.UpdatedDate.CompareTo(x.UpdatedDate));
 
-                foreach (var p in l)
+                foreach (var p in projects)
                 {
                     this.SourceItems.Add(new ProjectControl(p));
                 }
