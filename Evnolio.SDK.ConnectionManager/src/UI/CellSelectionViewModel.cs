@@ -39,7 +39,7 @@ namespace Evnolio.SDK.ConnectionManager.UI
             WatermarkText = Resources.CB_KeyWatermarkText;
             CBoxLabelContent = Resources.CB_KeyLabelName;
             CreateNewControl = new CellControl { IsCreateNewItem = true, InfoLabelVisibility = false };
-            (CreateNewControl as CellControl).ItemNameLbl.Foreground = new SolidColorBrush(Color.FromRgb(28, 120, 203));
+            CreateNewControl.ItemNameLbl.Foreground = new SolidColorBrush(Color.FromRgb(28, 120, 203));
             CreateNewItemText = Resources.CREATE_NEW_KEY;
         }
 

@@ -227,7 +227,7 @@ namespace Evnolio.SDK.ConnectionManager.UI
                 // The progress bar is shown and the progress handler attached before the update is
                 // raised, so no early progress report is lost.
                 ShowProgress();
-                ((Progress<int>)SDKManager.Progress).ProgressChanged += ProgressChanged;
+                SDKManager.Progress.ProgressChanged += ProgressChanged;
                 this.UpdateData(this, item);
             }
         }
@@ -287,7 +287,7 @@ namespace Evnolio.SDK.ConnectionManager.UI
             this.LoggedUserInfoTxt.Visibility = Visibility.Visible;
             this.UploadProgressLabel.Visibility = Visibility.Hidden;
             this.DataProgressBar.Visibility = Visibility.Hidden;
-            ((Progress<int>)SDKManager.Progress).ProgressChanged -= ProgressChanged;
+            SDKManager.Progress.ProgressChanged -= ProgressChanged;
         }
 
         private void ConnectionsTab_SelectionChanged(object sender, SelectionChangedEventArgs e)
