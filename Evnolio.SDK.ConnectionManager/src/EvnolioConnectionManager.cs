@@ -185,7 +185,7 @@ namespace Evnolio.SDK.ConnectionManager
 
                 Clear();
 
-                List<Types.Project> userProjects = null;
+                List<Project> userProjects = null;
                 if (sdk.CurrentUser != null)
                 {
                     userProjects = sdk.CurrentUser.UserProjects;

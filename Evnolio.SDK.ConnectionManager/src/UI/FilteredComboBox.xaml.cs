@@ -167,7 +167,7 @@ namespace Evnolio.SDK.ConnectionManager.UI
         /// While the create-new entry is selected, text changes leave the filter alone, so its
         /// formatted label does not become the search term.
         /// </summary>
-        private void ComboBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
+        private void ComboBox_TextChanged(object sender, TextChangedEventArgs e)
         {
             ComboboxItem selectedItem = filteredComboBox.SelectedItem as ComboboxItem;
             if (selectedItem != null && selectedItem.IsCreateNewItem)
@@ -224,7 +224,7 @@ namespace Evnolio.SDK.ConnectionManager.UI
                 filteredComboBox.Items.Filter = null;
             }
         }
-        private void ComboBoxArrow_Click(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void ComboBoxArrow_Click(object sender, MouseButtonEventArgs e)
         {
             popup = Template.FindName("PART_Popup", this) as Popup;
             popup.IsOpen = true;
