@@ -10,7 +10,7 @@ namespace Evnolio.Tests
     public class ConverterTests
     {
         /// <summary>
-        /// The settings Evnolio.Dynamo (SerializationUtil) reads and writes cell values with, less its
+        /// The settings that Evnolio.Dynamo's SerializationUtil reads and writes cell values with, less its
         /// catch-all for unsupported values.
         /// </summary>
         private static SerializationSettings Settings()
